@@ -1,0 +1,124 @@
+namespace Lego.Obladex.Prototypes.SL.DeepZoom
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Builds, reads back and removes the editable rows in a StackPanel. Each panel must hold rows
+    /// of only one kind.
+    /// </summary>
+    public class DynamicStackPanel
+    {
+        /// <summary>
+        /// Any value other than StackArea.BlockHitArea adds a video row.
+        /// </summary>
+        public void AddStackPanel(StackArea stackarea, StackPanel stackpanel, BlockHitArea blockhit, BlockVideoPosition videoposition)
+        {
+            if (stackarea == StackArea.BlockHitArea)
+            {
+                this.AddBlockStackPanel(stackpanel, blockhit);
+            }
+            else
+            {
+                this.AddVideoStackPanel(stackpanel, videoposition);
+            }
+        }
+
+        private void AddBlockStackPanel(StackPanel stackPanel, BlockHitArea blockHitArea)
+        {
+            // The row is named by its one-based position. With 2 existing children, the new row is
+            // tagged "3".
+            var nextInt32 = (stackPanel.Children.Count + 1);
+            var newStackPanel = new BlockStackPanel(blockHitArea, nextInt32.ToString());
+            stackPanel.Children.Add(newStackPanel);
+        }
+
+        private void AddVideoStackPanel(StackPanel stackPanel, BlockVideoPosition videoPosition)
+        {
+            var nextInt32 = (stackPanel.Children.Count + 1);
+            var newStackPanel = new VideoStackPanel(videoPosition, nextInt32.ToString()); 
+            stackPanel.Children.Add(newStackPanel);
+        }
+
+        public List<BlockHitArea> SaveBlockStackPanel(StackPanel _stackpanel)
+        {
+            var blocks = new List<BlockHitArea>();
+
+            // Every child must be a BlockStackPanel, or the cast throws InvalidCastException.
+            foreach (var OneControl in _stackpanel.Children)
+            {
+                var oneStackPanel = (BlockStackPanel)OneControl;
+                int blockX = 0, blockY = 0, blockWidth = 0, blockHeight = 0;
+                // Text that is not an integer in the current culture throws FormatException.
+                blockX = Convert.ToInt32(oneStackPanel.blockX_text.Text);
+                blockY = Convert.ToInt32(oneStackPanel.blockY_text.Text);
+                blockWidth = Convert.ToInt32(oneStackPanel.blockWidth_text.Text);
+                blockHeight = Convert.ToInt32(oneStackPanel.blockHeight_text.Text);
+
+                // A negative width or height discards the whole list and returns null. Zero is
+                // accepted, and X and Y may be negative.
+                if (blockWidth < 0 || blockHeight < 0)
+                {
+                    return null;
+                }
+
+                blocks.Add(new BlockHitArea(blockX, blockY, blockWidth, blockHeight));
+            }
+
+            return blocks;
+        }
+
+        public List<BlockVideoPosition> SaveVideoStackPanel(StackPanel _stackpanel)
+        {
+            var blockVideos = new List<BlockVideoPosition>();
+
+            foreach (var OneControl in _stackpanel.Children)
+            {
+                // Every child must be a VideoStackPanel. Start and end are parsed with the current
+                // culture.
+                var oneStackPanel = (VideoStackPanel)OneControl;
+
+                double videoStart = -1, videoEnd = -1;
+                videoStart = Convert.ToDouble(oneStackPanel.videoStart_text.Text);
+                videoEnd = Convert.ToDouble(oneStackPanel.videoEnd_text.Text);
+
+                blockVideos.Add(new BlockVideoPosition(videoStart, videoEnd));
+            }
+
+            return blockVideos;
+        }
+
+        public void DeleteChildStackPanel(StackArea stackArea, HyperlinkButton button, StackPanel stackPanel)
+        {
+            if (stackArea == StackArea.BlockHitArea)
+            {
+                foreach (var oneControl in stackPanel.Children)
+                {
+                    var oneStackPanel = (BlockStackPanel)oneControl;
+                    // Tags are compared as strings, and only the first matching row is removed.
+                    if (oneStackPanel.Tag.ToString() == button.Tag.ToString())
+                    {
+                        stackPanel.Children.Remove(oneStackPanel);
+                        // Leaving right after Remove means the loop never goes on enumerating the
+                        // collection it has just changed.
+                        break;
+                    }
+                }
+            }
+            else
+            {
+                foreach (var oneControl in stackPanel.Children)
+                {
+                    var oneStackPanel = (VideoStackPanel)oneControl;
+                    if (oneStackPanel.Tag.ToString() == button.Tag.ToString())
+                    {
+                        stackPanel.Children.Remove(oneStackPanel);
+                        break;
+                    }
+                }
+            }
+        }
+    }
+}
