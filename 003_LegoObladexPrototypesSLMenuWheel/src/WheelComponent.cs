@@ -302,7 +302,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                 imgPath = imgPath.Replace('/', System.IO.Path.DirectorySeparatorChar);
                 if (!File.Exists(imgPath))
                 {
-                    return CreateDefaultImage(null);
+                    return CreateDefaultImage("images/context_missing.png");
                 }
                 byte[] data = File.ReadAllBytes(imgPath);
                 // The bytes are read fully first, so the file is not held open while the image
