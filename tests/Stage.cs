@@ -10,11 +10,36 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>The editor as the tests play it: settings to set, and a record of each call.</summary>
     public class FakeEditor : IX3Editor
     {
         public readonly List<string> Calls = new List<string>();
+        public string Root = System.IO.Path.GetTempPath();
+        public string Language = "en-US";
+        public bool Teacher, Datalogging, Editable = true;
+        public List<string> Recent = new List<string>();
+        /// <summary>The key the file prompt answers with (null: cancelled).</summary>
+        public Func<string> Prompt = () => null;
 
         public string GetFontFamilyStringWithFallbacks(string family) { return family; }
+        public string ResourcesRoot { get { return Root; } }
+        public string LanguageString { get { return Language; } }
+        public bool TeacherVersion { get { return Teacher; } }
+        public bool AllowDatalogging() { return Datalogging; }
+        public IEnumerable<string> RecentProjects { get { return Recent; } }
+        public bool EditableThirdPartyControls { get { return Editable; } }
+        public event EventHandler ApplicationExit;
+        public void Exit() { ApplicationExit?.Invoke(this, EventArgs.Empty); }
+        public string GetPathFromProjectPathAndLinkName(string projectPath, string linkName) { return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(projectPath), linkName); }
+        public void CreateNewProgrammingProject() { Calls.Add("CreateNewProgrammingProject()"); }
+        public void CreateNewDataloggingProject() { Calls.Add("CreateNewDataloggingProject()"); }
+        public void ShowOpenProjectDialog() { Calls.Add("ShowOpenProjectDialog()"); }
+        public void CreateNewProjectFromTemplate(string path) { Calls.Add("CreateNewProjectFromTemplate(" + path + ")"); }
+        public void OpenProject(string path) { Calls.Add("OpenProject(" + path + ")"); }
+        public void OpenUrl(string url) { Calls.Add("OpenUrl(" + url + ")"); }
+        public void OpenPdf(string path) { Calls.Add("OpenPdf(" + path + ")"); }
+        public void HighlightBlockInPalette(string blockId) { Calls.Add("HighlightBlockInPalette(" + blockId + ")"); }
+        public void PromptAndAddFileToMediaDictionary(object owner, Action<string> onAdded) { onAdded(Prompt()); }
     }
 
     public abstract class Stage : IDisposable

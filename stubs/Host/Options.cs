@@ -15,6 +15,8 @@ namespace Host
         public string Language = "en-US";
         public bool Teacher;
         public bool Datalogging;
+        /// <summary>Whether the guided help's third-party controls may be edited (off with --locked).</summary>
+        public bool Editable = true;
         public List<string> Recent = new List<string>();
         public string Media;
         public string Lesson;
@@ -37,6 +39,7 @@ namespace Host
                     case "--language": o.Language = Next(); break;
                     case "--teacher": o.Teacher = true; break;
                     case "--datalogging": o.Datalogging = true; break;
+                    case "--locked": o.Editable = false; break;
                     case "--recent": o.Recent.Add(Path.GetFullPath(Next())); break;
                     case "--media": o.Media = Path.GetFullPath(Next()); break;
                     case "--lesson": o.Lesson = Path.GetFullPath(Next()); break;
