@@ -70,3 +70,33 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    /// <summary>The lesson's media dictionary as the tests play the guided help.</summary>
+    public class FakeGuide : NationalInstruments.GuidedHelpFramework.Interfaces.IGuidedHelpAPI, NationalInstruments.GuidedHelpFramework.Interfaces.IMediaDictionary
+    {
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public readonly List<string> Reads = new List<string>();
+        public NationalInstruments.GuidedHelpFramework.Interfaces.IMediaDictionary MediaDictionary { get { return this; } }
+        public byte[] GetFileData(string fileName) { Reads.Add(fileName); return fileName != null && Files.TryGetValue(fileName, out var b) ? b : null; }
+
+        /// <summary>The bytes of a PNG of the given size (its header is all the stand-in reads).</summary>
+        public static byte[] Png(int width, int height)
+        {
+            var b = new byte[33];
+            new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(b, 0);
+            b[16] = (byte)(width >> 24); b[17] = (byte)(width >> 16); b[18] = (byte)(width >> 8); b[19] = (byte)width;
+            b[20] = (byte)(height >> 24); b[21] = (byte)(height >> 16); b[22] = (byte)(height >> 8); b[23] = (byte)height;
+            b[24] = 8; b[25] = 6;
+            return b;
+        }
+
+        public static System.Windows.Media.Imaging.BitmapImage Bitmap(int width, int height)
+        {
+            var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+            bitmap.SetSource(new System.IO.MemoryStream(Png(width, height)));
+            return bitmap;
+        }
+    }
+}

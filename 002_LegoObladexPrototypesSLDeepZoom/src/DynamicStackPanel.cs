@@ -2,6 +2,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
 
@@ -28,18 +29,23 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
 
         private void AddBlockStackPanel(StackPanel stackPanel, BlockHitArea blockHitArea)
         {
-            // The row is named by its one-based position. With 2 existing children, the new row is
-            // tagged "3".
-            var nextInt32 = (stackPanel.Children.Count + 1);
+            // The row is named one past the highest tag in use. With rows "1" and "3", the new row
+            // is tagged "4", so a tag is never given twice after a delete.
+            var nextInt32 = NextTag(stackPanel);
             var newStackPanel = new BlockStackPanel(blockHitArea, nextInt32.ToString());
             stackPanel.Children.Add(newStackPanel);
         }
 
         private void AddVideoStackPanel(StackPanel stackPanel, BlockVideoPosition videoPosition)
         {
-            var nextInt32 = (stackPanel.Children.Count + 1);
+            var nextInt32 = NextTag(stackPanel);
             var newStackPanel = new VideoStackPanel(videoPosition, nextInt32.ToString()); 
             stackPanel.Children.Add(newStackPanel);
+        }
+
+        private static int NextTag(StackPanel stackPanel)
+        {
+            return stackPanel.Children.Select(row => Convert.ToInt32(((FrameworkElement)row).Tag)).DefaultIfEmpty(0).Max() + 1;
         }
 
         public List<BlockHitArea> SaveBlockStackPanel(StackPanel _stackpanel)

@@ -15,10 +15,9 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         private double slideWidth;
         private double slideHeight;
         /// <summary>
-        /// Static, so every instance shares one table; each constructor call replaces it with the
-        /// table for its own programType.
+        /// The frame size table for this popup's programType, built in the constructor.
         /// </summary>
-        private static List<ZoomSizeLookup> zoomLookup;
+        private List<ZoomSizeLookup> zoomLookup;
         public MainImagePopup(PluginType pType)
         {
 
@@ -56,7 +55,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             List<ZoomSizeLookup> zoomSizes = new List<ZoomSizeLookup>();
             // Type names are stored as strings so they compare directly with the cmbType item text
             // ("Large", "Small", "Skinny", "Full").
-            if(programType == PluginType.VideoPlayer)
+            if(programType == PluginType.ProgramAnimation)
             {
                 //slide 1
                 zoomSizes.Add(new ZoomSizeLookup(1, Type.Large.ToString(), 345, 326));

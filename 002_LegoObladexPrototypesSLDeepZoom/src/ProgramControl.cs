@@ -635,7 +635,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             if (mouseDown) {
                 setCursor(CursorType.Cursor_Fist, cyCanvas);
             } else if (curItem != null) {
-                if (PluginType == PluginType.ClassRoom) {
+                if (PluginType == PluginType.ProgramAnimation) {
                     if (curItem.glowImage != null) {
                         setCursor(CursorType.Cursor_Finger, cyCanvas);
                     } else {

@@ -306,9 +306,9 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             ImagePopup = new MainImagePopup(pType);
             TreePopup = new BlocksTreePopup(pType);
             VideoPopup = new VideoPopup();
-            // Only a TaskExecution plugin offers the video button; for other plugin types the
+            // Only the program animation plugin offers the video button; for the program guide the
             // video path is never reached.
-            video_btn.Visibility = (pType == PluginType.TaskExecution) ? Visibility.Visible : Visibility.Collapsed;
+            video_btn.Visibility = (pType == PluginType.ProgramAnimation) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         //MainImageUpdateEvent

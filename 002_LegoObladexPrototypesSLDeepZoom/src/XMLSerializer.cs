@@ -33,9 +33,9 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
 
         public static T Deserialize<T>(string xml)
         {
-            // The text is encoded as UTF-16 bytes for the serializer. Malformed XML or a T that
+            // The text is encoded as UTF-8 bytes for the serializer. Malformed XML or a T that
             // does not match the XML makes ReadObject throw.
-            using (MemoryStream memoryStream = new MemoryStream(Encoding.Unicode.GetBytes(xml)))
+            using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
                 DataContractSerializer serializer = new DataContractSerializer(typeof(T));
 

@@ -16,6 +16,7 @@ namespace Host
         private static readonly Dictionary<string, Func<Options, Session>> Parts = new Dictionary<string, Func<Options, Session>>
         {
             ["menuwheel"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.MenuWheel.App()),
+            ["deepzoom"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.DeepZoom.App()),
         };
 
         public static int Main(string[] args)
@@ -91,6 +92,9 @@ namespace Host
                     break;
                 case "click":
                     Input.Click(w[1], Number(w, 2), Number(w, 3));
+                    break;
+                case "rclick":
+                    Input.RightClick(w[1]);
                     break;
                 case "dblclick":
                     Input.DoubleClick(w[1], Number(w, 2), Number(w, 3));

@@ -714,8 +714,10 @@ namespace System.Windows.Controls
         internal override void OnSelectionChanged(object oldItem, object newItem) { IsDropDownOpen = false; }
     }
 
-    public class DataTemplateKey { }
+}
 
+namespace System.Windows
+{
     /// <summary>A XAML fragment kept unparsed until LoadContent makes a new tree from it, with its own name scope.</summary>
     [ContentProperty("Template")]
     public class DataTemplate : DependencyObject
@@ -736,10 +738,7 @@ namespace System.Windows.Controls
         public Binding ItemsSource { get; set; }
         public DataTemplate ItemTemplate { get; set; }
     }
-}
 
-namespace System.Windows
-{
     [ContentProperty("States")]
     public sealed class VisualStateGroup : DependencyObject
     {

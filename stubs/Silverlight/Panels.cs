@@ -178,8 +178,9 @@ namespace System.Windows.Controls
 
         private static int Clip(int value, int count) { return Math.Max(0, Math.Min(value, count - 1)); }
 
-        /// <summary>Sizes one axis: pixel tracks as given, auto tracks to their largest single-track child, star tracks share the rest.</summary>
-        private static double[] Solve(IList<GridLength> lengths, double available, Func<UIElement, int> index, Func<UIElement, int> span, Func<UIElement, double> desired, IEnumerable<UIElement> children)
+        /// <summary>Sizes one axis: pixel tracks as given, auto tracks to their largest single-track child, star tracks share the rest
+        /// (when measuring, a star track asks only for its content).</summary>
+        private static double[] Solve(IList<GridLength> lengths, double available, Func<UIElement, int> index, Func<UIElement, int> span, Func<UIElement, double> desired, IEnumerable<UIElement> children, bool measuring = false)
         {
             int n = lengths.Count;
             var sizes = new double[n];
@@ -201,7 +202,7 @@ namespace System.Windows.Controls
             {
                 if (!lengths[i].IsStar)
                     continue;
-                if (double.IsInfinity(available))
+                if (double.IsInfinity(available) || measuring)
                     sizes[i] = children.Where(c => Clip(index(c), n) == i && span(c) == 1).Select(desired).DefaultIfEmpty(0).Max();
                 else
                     sizes[i] = stars > 0 ? rest * lengths[i].Value / stars : 0;
@@ -240,11 +241,10 @@ namespace System.Windows.Controls
                 var cell = Cell(columnSizes, rowSizes, child);
                 child.Measure(new Size(cell.Width, cell.Height));
             }
-            double width = columnSizes.Sum(), height = rowSizes.Sum();
-            if (cols.Any(l => l.IsStar) && !double.IsInfinity(availableSize.Width))
-                width = Math.Max(width, Children.Select(c => c.DesiredSize.Width).DefaultIfEmpty(0).Max());
-            if (rows.Any(l => l.IsStar) && !double.IsInfinity(availableSize.Height))
-                height = Math.Max(height, Children.Select(c => c.DesiredSize.Height).DefaultIfEmpty(0).Max());
+            var wanted = Solve(cols, availableSize.Width, ch => (int)ch.GetValue(ColumnProperty), ch => (int)ch.GetValue(ColumnSpanProperty), ch => ch.DesiredSize.Width, Children, true);
+            var wantedRows = Solve(rows, availableSize.Height, ch => (int)ch.GetValue(RowProperty), ch => (int)ch.GetValue(RowSpanProperty), ch => ch.DesiredSize.Height, Children, true);
+            double width = Math.Max(wanted.Sum(), Children.Select(c => c.DesiredSize.Width).DefaultIfEmpty(0).Max());
+            double height = Math.Max(wantedRows.Sum(), Children.Select(c => c.DesiredSize.Height).DefaultIfEmpty(0).Max());
             return new Size(Math.Min(width, availableSize.Width), Math.Min(height, availableSize.Height));
         }
 

@@ -98,12 +98,14 @@ namespace System.Windows.Controls
             (selected ? Selected : Unselected)?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
         }
 
-        /// <summary>A click on the item selects it.</summary>
+        /// <summary>A click on the item selects it; a double click also opens or closes it.</summary>
         internal override void OnRoutedEvent(RoutedEvent routedEvent, RoutedEventArgs e)
         {
             if (routedEvent == MouseLeftButtonDownEvent && !e.handled && IsEnabled)
             {
                 IsSelected = true;
+                if (((Input.MouseButtonEventArgs)e).ClickCount > 1)
+                    IsExpanded = !IsExpanded;
                 e.handled = true;
             }
         }

@@ -87,13 +87,13 @@ namespace NationalInstruments.X3.PluginInterfaces.View
                 ChangeState(MediaElementState.Stopped);
         }
 
-        /// <summary>The player reports a new state later, on the dispatcher, as a media element does.</summary>
+        /// <summary>The player reports its new state at once, from within the call that changed it.</summary>
         private void ChangeState(MediaElementState state)
         {
             if (State == state)
                 return;
             State = state;
-            Dispatcher.BeginInvoke(() => PlayerStateChanged?.Invoke(this, new MediaElementStateEventArgs { MediaElementState = state }));
+            PlayerStateChanged?.Invoke(this, new MediaElementStateEventArgs { MediaElementState = state });
         }
     }
 }
