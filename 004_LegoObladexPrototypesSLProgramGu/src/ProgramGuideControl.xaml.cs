@@ -85,7 +85,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
         {
             // Required to initialize variables
             InitializeComponent();
-            DataReader.Init(PluginType.Editor);
+            DataReader.Init(PluginType.ProgramGuide);
             // This single collection instance is handed to progGuide and DataReader in
             // InitControl. BlocksChanged refills it and never replaces it.
             this.blocks = new ObservableCollection<BlockElement>();
@@ -185,7 +185,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
             // Associate X3Editor with Page2
             Page2.editor = this.X3Editor;
             // Initialize Program Guide Choreography
-            progGuide.Init(PluginType.Editor, img, this.blocks, null, this.zoomLevelValue, this.positionX, this.positionY, this.slideType, this.clickTextBlock);
+            progGuide.Init(PluginType.ProgramGuide, img, this.blocks, null, this.zoomLevelValue, this.positionX, this.positionY, this.slideType, this.clickTextBlock);
             // Perform any editor run-time initialization
             DataReader.LoadData(mainImageFileName, source, null, null, this.blocks, this.zoomLevelValue, this.slideNo, this.slideType, this.positionX, this.positionY, this.clickTextBlock);
         }

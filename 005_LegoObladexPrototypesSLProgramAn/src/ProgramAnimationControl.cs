@@ -116,7 +116,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             // InitializeComponent must run first, because it assigns the Page1 and DataReader
             // fields named in the XAML.
             InitializeComponent();
-            DataReader.Init(PluginType.programAnimationControl);
+            DataReader.Init(PluginType.ProgramAnimation);
             
             // Created once. BlocksChanged clears and refills this instance rather than replacing
             // it.
@@ -252,7 +252,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             Page1.editor = X3Editor;
 
             //Initialize Program Animation UI
-            Page1.Init(PluginType.programAnimationControl, mainImage, ms, blocks, highlighImagesLookup, zoomLevelValue, positionX, positionY, slideType);
+            Page1.Init(PluginType.ProgramAnimation, mainImage, ms, blocks, highlighImagesLookup, zoomLevelValue, positionX, positionY, slideType);
 
             //Initialize Data Reader UI
             DataReader.LoadData(mainImageFileName, videoPoster, videoFileName, msVid, blocks, zoomLevelValue, slideNo, slideType, positionX, positionY, clickTextBlock);

@@ -182,6 +182,8 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         {
             List<string> fileNamesList = new List<string>();
             List<string> highlighImagesList = new List<string>();
+            // The highlight names are collected afresh on every call.
+            this.highlightImges.Clear();
             fileNamesList.Add(MainImageFileName);
             fileNamesList.Add(VideoFileName);
             

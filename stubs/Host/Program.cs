@@ -17,6 +17,8 @@ namespace Host
         {
             ["menuwheel"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.MenuWheel.App()),
             ["deepzoom"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.DeepZoom.App()),
+            ["guide"] = o => new GuideSession(o, typeof(Lego.Obladex.Prototypes.SL.ProgramGuide.ProgramGuideControl).Assembly),
+            ["animation"] = o => new GuideSession(o, typeof(Lego.Obladex.Prototypes.SL.ProgramAnimation.ProgramAnimationControl).Assembly),
         };
 
         public static int Main(string[] args)
