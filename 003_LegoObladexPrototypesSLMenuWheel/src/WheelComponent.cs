@@ -37,7 +37,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         public abstract double HitWidth { get; }
         public abstract double HitHeight { get; }
 
-        public enum State { Normal, Highlight }
+        public enum State { Normal, Highlight, Selected }
         protected State _state = State.Normal;
 
         protected TextBlock caption;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -301,7 +302,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 xmlData = File.ReadAllText(xmlPath);
             else
                 throw new FileNotFoundException("pack.xml does not exist for this content pack");
+            return LoadContentPack(p, xmlData);
+        }
 
+        bool LoadContentPack(PackToLoad p, string xmlData)
+        {
+            IX3Editor editor = X3EditorWrapper.GetInstance();
             if (!String.IsNullOrEmpty(xmlData))
             {
                 // First throws if the root is not ContentPack; an empty file returns false
@@ -568,7 +574,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             WebClient xmlClient = new WebClient();
             xmlClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(xmlClient_DownloadStringCompleted);
-            xmlClient.DownloadStringAsync(new Uri(path, UriKind.Relative));
+            xmlClient.DownloadStringAsync(new Uri(Application.Current.Host.Source, path));
         }
 
         void xmlClient_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -597,13 +603,13 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     string name = item.Attribute("name").Value;
                     var pack = new PackToLoad
                     {
-                        folderPath = root + @"/ClientBin/" + name,
+                        folderPath = new Uri(Application.Current.Host.Source, name).AbsoluteUri,
                         src = item.Attribute("src").Value,
                         contentPackToLoad = null,
                         client = new WebClient()
                     };
                     pack.client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);
-                    pack.client.DownloadStringAsync(new Uri(pack.src, UriKind.Relative));
+                    pack.client.DownloadStringAsync(new Uri(pack.folderPath + "/" + pack.src));
                     packs.Add(pack);
                 }
                 // Assigned right after the downloads start, so pack contents are not yet loaded at
@@ -668,7 +674,20 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
         void client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-    
+            // As on disk, a pack that fails to download or to load is dropped; loaded is raised
+            // once every listed pack has been read.
+            var pack = ContentPacks.First(p => p.client == sender);
+            pack.client = null;
+            try
+            {
+                if (e.Error == null)
+                    LoadContentPack(pack, e.Result);
+            }
+            catch (Exception)
+            {
+            }
+            if (ContentPacks.All(p => p.client == null))
+                this.loaded(this, from cp in ContentPacks where cp.contentPackToLoad != null select cp.contentPackToLoad);
         }
     }
 }

@@ -260,7 +260,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             _menustate.UpdateItems(0, entries, false);
 
-            X3EditorWrapper instance = X3EditorWrapper.GetInstance();
+            var instance = X3EditorWrapper.GetInstance();
 
             _menustate.UpdateWheelIndex(0, 0);
            

@@ -137,7 +137,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     item.Selected = true;
                 else
                     item.Selected = false;
-                item.CurState = MenuItem.State.menuitem_normal;
+                item.CurState = MenuItem.State.Normal;
             }
         }
         /// <summary>
@@ -158,7 +158,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 MenuItem currentButton =
                     link.Children[WheelIndex] as MenuItem;
                 currentButton.Selected = false;
-                currentButton.CurState = MenuItem.State.menuitem_normal;
+                currentButton.CurState = MenuItem.State.Normal;
                 this.__delayedNewIndex = index;
                 if (force)
                 {
@@ -215,7 +215,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
                 MenuItem currentButton = link.Children[ichildCheck] as MenuItem;
                 currentButton.Selected = false;
-                currentButton.CurState = MenuItem.State.menuitem_normal;
+                currentButton.CurState = MenuItem.State.Normal;
             }
         }
 
@@ -266,7 +266,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             {
                 MenuItem item = link.Children[this.WheelIndex] as MenuItem;
                 item.Selected =false;
-                item.CurState = MenuItem.State.menuitem_normal;
+                item.CurState = MenuItem.State.Normal;
             }
             __delayedNewIndex = -1;
         }
@@ -278,7 +278,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 MenuItem item = link.Children[this.WheelIndex] as MenuItem;
 
                 item.Selected = true;
-                item.CurState = MenuItem.State.menuitem_normal;
+                item.CurState = MenuItem.State.Normal;
             }
 
         }
@@ -289,7 +289,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             {
                 MenuItem item = link.Children[this.WheelIndex] as MenuItem;
                 item.Selected = true;
-                item.DeActiveState = MenuItem.State.menuitem_normal;
+                item.DeActiveState = MenuItem.State.Normal;
             }
         }
 

@@ -41,6 +41,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         private bool isSearchVideoVisibleWhenUnloaded;
         private IX3Editor editor;
         private LobbyStateMachine state;
+        private string backgroundPath;
         private CacheManager cache;
 
         private MenuItem itemToActivate;
@@ -102,17 +103,21 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             var wheelCategory = (item.Entry as WheelCategory);
 
-            // Whichever image is currently showing (opacity above zero) holds the old background;
-            // bgimage2 is checked first because it sits under bgimage1 and only has opacity while
-            // it is the faded-in image.
-            var oldImageSource = (bgimage2.Opacity > 0) ? bgimage2.Source : bgimage1.Source;
-            var oldBackgroundPath = (oldImageSource != null) ? ((BitmapImage)oldImageSource).UriSource.ToString() : null;
+            // The separator and arrows follow each category's toggle colour, also when the
+            // background stays.
+            updateSeperator(wheelCategory.ToggleColor);
+            UpdateArrowsColor(wheelCategory.ToggleColor);
+
+            // backgroundPath is the path of the picture shown last (an image read from a stream
+            // has no UriSource to compare).
+            var oldBackgroundPath = backgroundPath;
             var newBackgroundPath = wheelCategory.backImagePath;
 
             // Comparing paths skips a crossfade when the next category uses the same picture, so
             // moving between such categories gives no flicker.
             if (oldBackgroundPath == newBackgroundPath)
                 return;
+            backgroundPath = newBackgroundPath;
 
             // The two images take turns: the new picture always goes into the hidden image, and
             // the storyboard swaps their opacities. Each animation's From and To are set before
@@ -135,9 +140,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             }
 
             crossfadebg.Begin();
-
-            updateSeperator(wheelCategory.ToggleColor);
-            UpdateArrowsColor(wheelCategory.ToggleColor);
         }
 
         //Update seperator change color when mouse hover object on lobby general and search general wheel

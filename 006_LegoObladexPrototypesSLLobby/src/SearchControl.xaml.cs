@@ -273,9 +273,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
             // Clears every pack's selections before rebuilding. The rebuild order below is the
             // same as in loadSearch.
-            foreach (var item in contentPackItems)
+            foreach (var pack in contentPackItems)
             {
-                item.Clear(item);
+                pack.Clear(pack);
             }
             #region Clear Teacher Mode Lab status also
             Bistatus = BuildingInstructionsStatus.Hide;

@@ -16,6 +16,8 @@ namespace Host
         private static readonly Dictionary<string, Func<Options, Session>> Parts = new Dictionary<string, Func<Options, Session>>
         {
             ["menuwheel"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.MenuWheel.App()),
+            ["lobby"] = o => Session.InBrowser(o, () => new Lego.Obladex.Prototypes.SL.Lobby.App()),
+            ["lobbyplugin"] = o => new LobbySession(o),
         };
 
         public static int Main(string[] args)

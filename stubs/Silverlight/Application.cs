@@ -23,6 +23,7 @@ namespace System.Windows
         public Application()
         {
             Current = this;
+            System.Windows.Threading.DispatcherSynchronizationContext.Install();
         }
 
         public static Application Current { get; private set; }

@@ -27,6 +27,8 @@ namespace SilverlightStandIn
             {
                 if (Dispatcher.Main.RunOne())
                     continue;
+                if (DispatcherSynchronizationContext.RunOne())
+                    continue;
                 if (Storyboard.CompleteDue())
                     continue;
                 if (Tree.SweepIfPending())
