@@ -30,7 +30,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         public void Init(IX3Editor _editor)
         {
             editor = _editor;
-            dropdownText.FontFamily = new FontFamily(editor.GetFontFamilyStringWithFallbacks("Verdana"));
+            if (editor != null)
+                dropdownText.FontFamily = new FontFamily(editor.GetFontFamilyStringWithFallbacks("Verdana"));
             dropdownText.Text = LocalizedContentProvider.GetLocalizedValue(featureNotSupported);
             upgradeUrl = LocalizedContentProvider.GetLocalizedValue(upgradeSWUrl);
         }

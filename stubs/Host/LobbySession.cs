@@ -12,5 +12,18 @@ namespace Host
         {
             Attach(Container.GetExportedValue<ICreateLobby>().Create());
         }
+
+        /// <summary>
+        /// The lobby's own App in the browser, where no editor calls MainPage.Init: the pack loader
+        /// (X3EditorWrapper) and the wheel tiles of part 003 (TextManipulation) still look the editor up,
+        /// so the host puts its editor stand-in there.
+        /// </summary>
+        public static Session InBrowser(Options options)
+        {
+            var editor = new Editor(options);
+            Lego.Obladex.Prototypes.SL.Lobby.X3EditorWrapper.Initialize(editor);
+            Lego.Obladex.Prototypes.SL.MenuWheel.Common.TextManipulation.X3Editor = editor;
+            return InBrowser(options, () => new Lego.Obladex.Prototypes.SL.Lobby.App());
+        }
     }
 }

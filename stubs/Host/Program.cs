@@ -16,7 +16,7 @@ namespace Host
         private static readonly Dictionary<string, Func<Options, Session>> Parts = new Dictionary<string, Func<Options, Session>>
         {
             ["menuwheel"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.MenuWheel.App()),
-            ["lobby"] = o => Session.InBrowser(o, () => new Lego.Obladex.Prototypes.SL.Lobby.App()),
+            ["lobby"] = o => LobbySession.InBrowser(o),
             ["lobbyplugin"] = o => new LobbySession(o),
         };
 
