@@ -90,9 +90,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             Visibility videoVisibility = Visibility.Collapsed;
             Visibility linkVisibility = Visibility.Visible;
             // The old video is cleared first. Media priority is video, then image, then project
-            // dates; only one of these is chosen.
+            // dates; only one of these is chosen, and a video whose file is missing is passed over.
             this.itemVideo.ClearOverlayImageAndVideoSource();
-            if (item.getVideoPath(index) != null)
+            if (item.getVideoPath(index) != null && File.Exists(item.getVideoPath(index)))
             {
                 this.LoadVideo(item.getVideoPath(index), item.getVideoImagePath(index));
                 videoVisibility = Visibility.Visible;
@@ -277,9 +277,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             if (wa != null)
             {
-                // Attachments are shown ordered by Index, not array order. OrderBy keeps array
-                // order for equal indexes.
-                foreach (var attachment in wa.OrderBy(p => p.Index))
+                // Attachments are shown ordered by Index as a number, not array order. OrderBy keeps
+                // array order for equal indexes (and after them those whose Index is no number).
+                foreach (var attachment in wa.OrderBy(p => int.TryParse(p.Index, out int n) ? n : int.MaxValue))
                 {
                     // Without an editor, file stays empty and the link is created with an empty
                     // path.

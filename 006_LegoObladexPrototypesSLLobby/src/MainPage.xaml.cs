@@ -563,7 +563,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             if ((wheel == 2) || (state.mainState == LobbyStateMachine.MainState.State_Search))
             {
-                if (openProjectTimer.IsEnabled || !item.Selected)
+                // An empty wheel has no item to open.
+                if (item == null || openProjectTimer.IsEnabled || !item.Selected)
                 {
                     return;
                 }

@@ -546,6 +546,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                 break;
                             }
                         }
+                        // A pack without a "CP_" tag has no check box, so its projects are not searched.
+                        if (ContentPack == null)
+                            continue;
 
                         List<WheelGroup> category_lessons = wheelProject.groups.ToList();
                         foreach (WheelGroup group in category_lessons)
@@ -584,7 +587,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
                                             foreach (var uniquevalue in uniqueTaglist)
                                             {
-                                                if (!uniquevalue.Contains("CP_"))
+                                                // Only "TYPE_Category_Value" tags are search tags.
+                                                if (!uniquevalue.Contains("CP_") && uniquevalue.Split('_').Length > 2)
                                                 {
                                                     if (isBuildingItems)
                                                     {
@@ -631,9 +635,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                             }
                                         }
 
-                                        // Throws if the category carried no "CP_" tag: ContentPack
-                                        // stays null here even though the tag loop above was
-                                        // skipped.
                                         cptag = ContentPack.Split('_')[2];
                                         categoriesType = new List<CategoryType>();
                                         foreach (string tag in wheelitemtags)
@@ -651,7 +652,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                             categoriesType.Add(new CategoryType(tagvalue, categoryItems));
                                         }
 
-                                        SearchItemsMasterList.Add(new SearchItem(item, cptag, categoriesType));
+                                        // A project with no search tag is left out, as one with no tags at all.
+                                        if (categoriesType.Count > 0)
+                                            SearchItemsMasterList.Add(new SearchItem(item, cptag, categoriesType));
                                         // These lists are cleared per project so each SearchItem
                                         // only gets its own categories.
                                         suniquelist.Clear();
@@ -912,9 +915,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                     existsItem = true;
                                     int _itemcount = ExtractNumber(value.CheckBoxCount);
                                     count = count + _itemcount;
-                                    // Replaces the digits textually, so the old count must not
-                                    // occur elsewhere in the name.
-                                    value.CheckBoxName = value.CheckBoxName.Replace(_itemcount.ToString(), count.ToString());
+                                    // Replaces the "(n)" part, so digits in the name stay.
+                                    value.CheckBoxName = value.CheckBoxName.Replace(value.CheckBoxCount, "(" + count.ToString() + ")");
                                     value.CheckBoxCount = "(" + count.ToString() + ")";
                                     break;
                                 }

@@ -645,7 +645,7 @@ namespace System.Windows.Controls.Primitives
         public event RoutedEventHandler Checked;
         public event RoutedEventHandler Unchecked;
 
-        private void OnIsCheckedChanged(bool? value)
+        internal virtual void OnIsCheckedChanged(bool? value)
         {
             if (value == true) Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
             else if (value == false) Unchecked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
@@ -673,12 +673,18 @@ namespace System.Windows.Controls
     {
         public string GroupName { get; set; }
 
-        /// <summary>Checking a radio button unchecks the others of its group (by GroupName, else by parent).</summary>
         protected override void OnToggle()
         {
-            if (IsChecked == true)
+            if (IsChecked != true)
+                IsChecked = true;
+        }
+
+        /// <summary>Checking a radio button, by a click or in code, unchecks the others of its group (by GroupName, else by parent).</summary>
+        internal override void OnIsCheckedChanged(bool? value)
+        {
+            base.OnIsCheckedChanged(value);
+            if (value != true)
                 return;
-            IsChecked = true;
             var scope = GroupName == null ? parent?.TreeChildren : Tree.LiveElements();
             foreach (var other in (scope ?? Enumerable.Empty<UIElement>()).OfType<RadioButton>())
                 if (other != this && other.GroupName == GroupName && (GroupName != null || other.parent == parent))
