@@ -19,6 +19,8 @@ namespace Host
             ["deepzoom"] = o => Session.InBrowser(o, new Lego.Obladex.Prototypes.SL.DeepZoom.App()),
             ["guide"] = o => new GuideSession(o, typeof(Lego.Obladex.Prototypes.SL.ProgramGuide.ProgramGuideControl).Assembly),
             ["animation"] = o => new GuideSession(o, typeof(Lego.Obladex.Prototypes.SL.ProgramAnimation.ProgramAnimationControl).Assembly),
+            ["lobby"] = o => LobbySession.InBrowser(o),
+            ["lobbyplugin"] = o => new LobbySession(o),
         };
 
         public static int Main(string[] args)
