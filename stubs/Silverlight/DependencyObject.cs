@@ -57,6 +57,13 @@ namespace System.Windows
         internal bool Inherits;
         internal bool AffectsLayout = true;
 
+        /// <summary>Properties that change only how an element is drawn, not its size or place: setting them starts no layout pass.</summary>
+        private static readonly HashSet<string> RenderOnly = new HashSet<string>
+        {
+            "Opacity", "IsHitTestVisible", "RenderTransform", "RenderTransformOrigin", "Effect", "Clip", "Cursor", "Tag",
+            "ZIndex", "Foreground", "Background", "BorderBrush", "Fill", "Stroke", "ToolTip", "TextHintingMode",
+        };
+
         private DependencyProperty() { }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
@@ -71,7 +78,7 @@ namespace System.Windows
 
         internal static DependencyProperty Add(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool inherits = false)
         {
-            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, Metadata = metadata, Inherits = inherits };
+            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, Metadata = metadata, Inherits = inherits, AffectsLayout = !RenderOnly.Contains(name) };
             Dictionary<string, DependencyProperty> byName;
             if (!registry.TryGetValue(ownerType, out byName))
                 registry[ownerType] = byName = new Dictionary<string, DependencyProperty>();

@@ -150,17 +150,22 @@ namespace System.Windows
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             if (e.Property.AffectsLayout)
-                Layout.Invalidate();
+                InvalidateMeasure();
         }
 
-        public void InvalidateMeasure() { Layout.Invalidate(); }
-        public void InvalidateArrange() { Layout.Invalidate(); }
+        /// <summary>As in the plug-in, a request made while the element itself is being measured or arranged is dropped.</summary>
+        public void InvalidateMeasure() { if (!inLayout) Layout.Invalidate(); }
+        public void InvalidateArrange() { if (!inLayout) Layout.Invalidate(); }
         public void UpdateLayout() { Layout.Run(); }
+
+        private bool inLayout;
 
         public void Measure(Size availableSize)
         {
             measuredPass = Layout.Pass;
-            desiredSize = Visibility == Visibility.Collapsed ? new Size(0, 0) : MeasureCore(availableSize);
+            inLayout = true;
+            try { desiredSize = Visibility == Visibility.Collapsed ? new Size(0, 0) : MeasureCore(availableSize); }
+            finally { inLayout = false; }
         }
 
         public void Arrange(Rect finalRect)
@@ -173,7 +178,9 @@ namespace System.Windows
                 visualOffset = new Point(finalRect.X, finalRect.Y);
                 return;
             }
-            ArrangeCore(finalRect);
+            inLayout = true;
+            try { ArrangeCore(finalRect); }
+            finally { inLayout = false; }
         }
 
         internal virtual Size MeasureCore(Size availableSize) { return new Size(0, 0); }
