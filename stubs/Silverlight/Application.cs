@@ -100,11 +100,10 @@ namespace System.Windows
 
         internal static string ReadComponent(Uri uri)
         {
-            var name = ComponentName(uri, out var assembly);
-            var stream = assembly?.GetManifestResourceStream(name);
-            if (stream == null)
+            var resource = GetResourceStream(uri);
+            if (resource == null)
                 throw new IOException("Cannot find the XAML resource " + uri.OriginalString);
-            using (var reader = new StreamReader(stream))
+            using (var reader = new StreamReader(resource.Stream))
                 return reader.ReadToEnd();
         }
     }

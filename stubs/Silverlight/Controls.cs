@@ -547,10 +547,7 @@ namespace System.Windows.Controls.Primitives
             if (changing)
                 return;
             changing = true;
-            SetValue(SelectedIndexProperty, ItemList.IndexOf(newItem));
-            for (int i = 0; i < Containers.Count; i++)
-                if (Containers[i] is ListBoxItem item)
-                    item.IsSelected = Equals(ItemList[i], newItem);
+            MarkSelected();
             changing = false;
             OnSelectionChanged(oldItem, newItem);
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }) { OriginalSource = this });
@@ -570,10 +567,11 @@ namespace System.Windows.Controls.Primitives
             else if (SelectedItem != null && !ItemList.Contains(SelectedItem))
                 SelectedItem = null;
             else if (SelectedItem != null)
-                OnSelectedItemChangedRefresh();
+                MarkSelected();
         }
 
-        private void OnSelectedItemChangedRefresh()
+        /// <summary>Gives the selected item's container IsSelected (the others lose it) and sets SelectedIndex.</summary>
+        private void MarkSelected()
         {
             for (int i = 0; i < Containers.Count; i++)
                 if (Containers[i] is ListBoxItem item)

@@ -58,7 +58,7 @@ namespace System.Windows
 
         public IDictionaryEnumerator GetEnumerator()
         {
-            return keys.ToDictionary(k => k, k => values[k]).Select(kv => new DictionaryEntry(kv.Key, kv.Value)).ToList().AsDictionaryEnumerator();
+            return keys.Select(k => new DictionaryEntry(k, values[k])).ToList().AsDictionaryEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -130,11 +130,6 @@ namespace System.Windows.Markup
                 d.SetValue(FrameworkElement.NameProperty, name);
         }
 
-        private static object Value(XElement child, XamlContext context, List<object> ancestors)
-        {
-            return Create(child, context, ancestors);
-        }
-
         private static void SetContent(object obj, List<object> content, XamlContext context, List<object> ancestors)
         {
             if (obj is ResourceDictionary rd)
@@ -152,14 +147,14 @@ namespace System.Windows.Markup
             {
                 foreach (var item in content)
                 {
-                    object value = item is XElement xe ? Value(xe, context, ancestors) : item;
+                    object value = item is XElement xe ? Create(xe, context, ancestors) : item;
                     if (value is string s && obj is TextBlock)
                         value = new Documents.Run { Text = s };
                     list.Add(value);
                 }
                 return;
             }
-            object single = content.Count == 1 && content[0] is XElement one ? Value(one, context, ancestors) : content.Count == 1 ? content[0] : string.Concat(content.OfType<string>());
+            object single = content.Count == 1 && content[0] is XElement one ? Create(one, context, ancestors) : content.Count == 1 ? content[0] : string.Concat(content.OfType<string>());
             SetMember(obj, property, single, context);
         }
 
@@ -188,7 +183,7 @@ namespace System.Windows.Markup
 
         private static void AddResource(ResourceDictionary rd, XElement child, XamlContext context, List<object> ancestors)
         {
-            var value = Value(child, context, ancestors);
+            var value = Create(child, context, ancestors);
             object key = (object)child.Attribute(X + "Key")?.Value ?? child.Attribute(X + "Name")?.Value ?? (object)(value as Style)?.TargetType;
             if (key == null)
                 throw new XamlParseException("A resource needs an x:Key or x:Name.");
@@ -215,10 +210,10 @@ namespace System.Windows.Markup
                 if (current is IList list && !(children.Count == 1 && pi.PropertyType.IsAssignableFrom(XamlTypes.Resolve(children[0].Name, children[0]))))
                 {
                     foreach (var child in children)
-                        list.Add(Value(child, context, ancestors));
+                        list.Add(Create(child, context, ancestors));
                     return;
                 }
-                object value = children.Count == 1 ? Value(children[0], context, ancestors) : element.Value.Trim();
+                object value = children.Count == 1 ? Create(children[0], context, ancestors) : element.Value.Trim();
                 SetMember(obj, property, value, context, ownerType);
                 return;
             }
@@ -230,10 +225,10 @@ namespace System.Windows.Markup
             {
                 var list = (IList)getter.Invoke(null, new object[] { target });
                 foreach (var child in children)
-                    list.Add(Value(child, context, ancestors));
+                    list.Add(Create(child, context, ancestors));
                 return;
             }
-            target.SetValue(dp, children.Count == 1 ? Value(children[0], context, ancestors) : element.Value.Trim());
+            target.SetValue(dp, children.Count == 1 ? Create(children[0], context, ancestors) : element.Value.Trim());
         }
 
         private static void SetAttribute(object obj, XElement element, XAttribute attribute, XamlContext context, List<object> ancestors)

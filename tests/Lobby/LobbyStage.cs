@@ -21,8 +21,8 @@ namespace Tests.Lobby
 {
     public abstract class LobbyStage : Stage
     {
-        /// <summary>The smallest PNG: the stand-in reads its size.</summary>
-        internal static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+        /// <summary>A 1x1 PNG: the stand-in reads its size.</summary>
+        internal static readonly byte[] Png = FakeGuide.Png(1, 1);
 
         protected readonly string Temp = Path.Combine(Path.GetTempPath(), "lobby-" + Guid.NewGuid().ToString("N"));
         protected MainPage Page;
