@@ -493,7 +493,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                 CallAddItemSource(blocksCollectionparent);
                 BlocksInfo.Visibility = Visibility.Collapsed;
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show("Please enter a valid integer for the number of blocks");
                 return;
@@ -654,7 +654,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                     MessageBox.Show("Please select the node... ");
                 }
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show("Please Enter Valid Integer");
                 return;

@@ -38,6 +38,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             this.MouseMove -= new MouseEventHandler(Page2_MouseMove);
             this.MouseLeftButtonUp -= new MouseButtonEventHandler(Page2_MouseLeftButtonUp);
             this.MouseLeave -= new MouseEventHandler(Page2_MouseLeave);
+            Application.Current.Host.Content.Resized -= new EventHandler(Content_Resized);
         }
 
         /// <summary>

@@ -252,13 +252,14 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
 
         /// <summary>
         /// Order matters: the highlight image lookup and commonGlowImage must be set before
-        /// CreateTreeStructure, because node creation reads commonGlowImage; commonGlowImage is
-        /// only set, never reset, so a later Init with several images keeps the earlier shared key.
+        /// CreateTreeStructure, because node creation reads commonGlowImage; each Init with a lookup
+        /// sets it anew, so a later Init with several images drops the earlier shared key.
         /// </summary>
         public void Init(PluginType plugintype,Image mainImage, Collection<BlockElement> blocks, Dictionary<string, BitmapImage> highlightImages, double zoomValue, double posX, double posY, string clickText) {
             this.PluginType = plugintype;
             if (highlightImages != null) {
                 highlightImagesLookup = highlightImages;
+                commonGlowImage = null;
                 if(highlightImages.Count==1){
                     commonGlowImage = highlightImages.Keys.ElementAt(0);
                 }
@@ -358,8 +359,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                     block.Highlight_Width, block.Highlight_Height);
                 } else {
                     // With a nonzero offset but no hit areas, rect_highlight stays an empty
-                    // nullable, so glowArea.Value would throw when this block is drawn.
-                    if (block.blockHitArea != null) {
+                    // nullable and the block is drawn without a glow.
+                    if (block.blockHitArea != null && block.blockHitArea.Count > 0) {
                         rect_highlight = new Rect(
                         (block.blockHitArea[0].blockX - parentoffset), (block.blockHitArea[0].blockY - parentoffset),
                         block.blockHitArea[0].blockW, block.blockHitArea[0].blockH);
@@ -732,7 +733,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// </summary>
         public void SetHighlight(HighlightTree item) {
             if (item != null) {
-                if (item.glowImage != null) {
+                if (item.glowImage != null && item.glowArea.HasValue) {
                     if (highlightImagesLookup != null) {
                         BitmapImage resHighlightImage;
                         bool found = highlightImagesLookup.TryGetValue(item.glowImage, out resHighlightImage);
@@ -755,7 +756,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// </summary>
         public void SetHighlightItem(HighlightTree item) {
 
-            if (item.glowImage != null) {
+            if (item.glowImage != null && item.glowArea.HasValue) {
                 if (highlightImagesLookup != null) {
                     BitmapImage resHighlightImage;
                     // A key missing from the lookup leaves the overlay source null, so the image

@@ -17,7 +17,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
 				if (p_w > 0 && p_h > 0 && c_w > 0 && c_h > 0) {
 					if (p_w > c_w || p_h > c_h) {
 						double zoomValue = 0;
-						if (p_w - c_w > p_h - c_h) {
+						if (p_w / c_w > p_h / c_h) {
 							// The 0.99 leaves a 1% margin. A 2000x1000 image in an 800x600 area
 							// gives 800*0.99/2000 = 0.396.
 							zoomValue = c_w * 0.99 / p_w;

@@ -473,20 +473,24 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         private void btn_mainimage_save_Click(object sender, RoutedEventArgs e)
         {
             SaveImageData();
-            ImagePopup.Close();
+            // A value that fails to parse leaves the popup open, so the author can correct it.
+            if (isImageDataSaved)
+                ImagePopup.Close();
 
         }
         private void SaveImageData()
         {
             try
             {
-                // Any text that fails to parse throws, the catch drops the rest, and the fields
-                // parsed before the failure stay set; the preview image is then not moved into the
-                // saved fields.
-                localSavedZoomLevel = Convert.ToDouble(ImagePopup.zoomlevel.Text);
-                localSavedPosition_X = Convert.ToDouble(ImagePopup.txtXcor.Text);
-                localSavedPosition_Y = Convert.ToDouble(ImagePopup.txtYcor.Text);
+                // Every text is parsed before any field is set, so a value that fails to parse
+                // leaves the saved fields and the preview image as they were.
+                double zoomLevel = Convert.ToDouble(ImagePopup.zoomlevel.Text);
+                double position_X = Convert.ToDouble(ImagePopup.txtXcor.Text);
+                double position_Y = Convert.ToDouble(ImagePopup.txtYcor.Text);
                 localSavedSlideNumber = Convert.ToInt32(ImagePopup.cmbSlideNo.SelectionBoxItem.ToString());
+                localSavedZoomLevel = zoomLevel;
+                localSavedPosition_X = position_X;
+                localSavedPosition_Y = position_Y;
                 localSavedSlideType = ImagePopup.cmbType.SelectionBoxItem.ToString();
 
                 // A new image is only promoted when one was previewed; otherwise only the zoom,
@@ -508,6 +512,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             }
             catch (Exception)
             {
+                isImageDataSaved = false;
+                MessageBox.Show("Please enter valid numbers for the zoom and the position");
             }
         }
 

@@ -69,9 +69,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         }
 
         /// <summary>
-        /// Only the zoom is applied; the positions are ignored.
+        /// Only the zoom is applied, and the zoom buttons step on from it; the positions are ignored.
         /// </summary>
         public void setZoomLevel(double zoomValue, double positionX, double positionY) {
+            this.value = zoomValue;
 			this.pc.ChangeZoom(zoomValue);
         }
 

@@ -103,8 +103,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
             if (TextBlock.Text.Contains(_dots))
             {
-                //Text block tek satir halindeyse (yukseklik < 13.4) animasyon calistirilir
-                if (TextBlock.ActualHeight >= 0 && TextBlock.ActualHeight < _textHeight)
+                //Text block tek satir halindeyse (yukseklik <= 15) animasyon calistirilir
+                if (TextBlock.ActualHeight >= 0 && TextBlock.ActualHeight <= _textHeight + 1.6d)
                 {
                     cpText.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
                     // The 60% white backing keeps the wrapped text readable over the tile image.
@@ -151,7 +151,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             
             // Hides the white backing at once, before the height has shrunk back.
             cpText.Background.Opacity = 0;
-            if (this.GetAnimEndState() && TextBlock.ActualHeight > _textHeight)
+            if (this.GetAnimEndState() && TextBlock.ActualHeight > _textHeight + 1.6d)
             {
                 this.AnimTextSizeEnd.Stop();
                 this.AnimTextSizeEnd.Begin();

@@ -89,7 +89,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             if (_topArrow.Opacity == 1)
                 _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
 
-            TopArrowChaged(true);
+            if (TopArrowChaged != null)
+                TopArrowChaged(true);
         }
 
         private void botArrow_MouseMove(object sender, MouseEventArgs e)
@@ -97,21 +98,24 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             if (_botArrow.Opacity == 1)
                 _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
 
-            BotArrowChaged(true);
+            if (BotArrowChaged != null)
+                BotArrowChaged(true);
         }
 
         private void topArrow_MouseLeave(object sender, MouseEventArgs e)
         {
             _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
 
-            TopArrowChaged(false);
+            if (TopArrowChaged != null)
+                TopArrowChaged(false);
         }
 
         private void botArrow_MouseLeave(object sender, MouseEventArgs e)
         {
             _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
 
-            BotArrowChaged(false);
+            if (BotArrowChaged != null)
+                BotArrowChaged(false);
         }
 
         /// <summary>

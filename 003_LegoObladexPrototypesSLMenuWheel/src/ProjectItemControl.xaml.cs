@@ -15,12 +15,12 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
     {
         #region Fields
         /// <summary>
-        /// ActualHeight below this counts as the collapsed one-line title; above it counts as
-        /// expanded.
+        /// ActualHeight up to this, the one-line layout height, counts as the collapsed title; above
+        /// it counts as expanded.
         /// </summary>
         private double _textHeight
         {
-            get { return 15.9; }
+            get { return 18; }
         }
         /// <summary>
         /// Hover delay in milliseconds, which is also the period of the ticks that keep checking
@@ -116,7 +116,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             closeAnim = false;
             if(TextBlock.Text.Contains(_dots))
             {
-                if (TextBlock.ActualHeight >= 0 && TextBlock.ActualHeight < _textHeight)
+                if (TextBlock.ActualHeight >= 0 && TextBlock.ActualHeight <= _textHeight)
                 {
                     starttime = DateTime.Now;
                 

@@ -109,8 +109,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
 
 	    protected double        itemSize;
-	    protected double        AngleSpacing;
-        protected double        AngleOffset;
+	    protected double        AngleSpacing = 10.0;
+        protected double        AngleOffset = -1.5;
 
         public event MouseButtonEventHandler ItemClick;
 

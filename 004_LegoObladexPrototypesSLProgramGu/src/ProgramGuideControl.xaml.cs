@@ -453,7 +453,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
         {
             if (mainImageFileName != null && this.blocks.Count > 0)
             {
-                ((ProgramGuideSimpleData)this.DataContext).ControlLoaded = System.DateTime.Now.Millisecond.ToString();
+                ((ProgramGuideSimpleData)this.DataContext).ControlLoaded = System.DateTime.Now.Ticks.ToString();
             }
             else
             {

@@ -322,7 +322,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
 
             // Set after all other properties so that the control's ControlLoaded callback runs
             // InitControl with the freshly loaded values.
-            ControlLoaded = System.DateTime.Now.Millisecond.ToString();
+            ControlLoaded = System.DateTime.Now.Ticks.ToString();
 
             // Always reports success.
             return true;

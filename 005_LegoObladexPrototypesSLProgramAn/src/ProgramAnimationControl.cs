@@ -39,7 +39,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
 
         /// <summary>
         /// Only a change trigger, and its value is never read. Each new value runs InitControl, so
-        /// the data object writes a fresh millisecond count into it after loading a lesson and
+        /// the data object writes the current time in ticks into it after loading a lesson and
         /// after a successful save.
         /// </summary>
         public static readonly DependencyProperty ControlLoadedProperty = DependencyProperty.Register(
@@ -638,12 +638,12 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         private void Data_Save()
         {
             // Save triggers a rebuild only when there are a main image, a video and at least one
-            // block. The trigger is the current millisecond (0 to 999) written to ControlLoaded.
+            // block. The trigger is the current time in ticks written to ControlLoaded.
             if ((mainImageFileName != null) && (videoFileName != null) && (blocks.Count > 0))
             {
                 ProgramAnimationControlSimpleData dataContext =
                      (ProgramAnimationControlSimpleData)this.DataContext;
-                dataContext.ControlLoaded = DateTime.Now.Millisecond.ToString();
+                dataContext.ControlLoaded = DateTime.Now.Ticks.ToString();
             }
             else
             {

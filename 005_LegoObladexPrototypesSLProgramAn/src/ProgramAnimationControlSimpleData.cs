@@ -330,7 +330,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             }
 
             // Set last, so the control rebuilds with every parsed value already in place.
-            ControlLoaded = DateTime.Now.Millisecond.ToString();
+            ControlLoaded = DateTime.Now.Ticks.ToString();
 
             return true;
         }

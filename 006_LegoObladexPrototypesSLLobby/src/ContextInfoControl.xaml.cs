@@ -110,6 +110,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 // Forward slashes are converted to the platform separator before the existence
                 // check.
                 path = path.Replace('/', Path.DirectorySeparatorChar);
+                this.projectDetails.Text = string.Empty;
                 if (File.Exists(path))
                 {
                     FileInfo info = new FileInfo(path);
@@ -308,8 +309,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             byte[] data = null;
             byte[] bitMapY = null;
 
-            // Reading local files needs the app to run out of browser. A missing video file
-            // returns early, leaving the source Load already cleared.
+            // Reading local files needs the app to run out of browser. In the browser, or for a
+            // missing video file, it returns early, leaving the source Load already cleared.
             if (System.Windows.Application.Current.IsRunningOutOfBrowser)
             {
                 if (File.Exists(videoPath))
@@ -327,6 +328,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 {
                     return;
                 }
+            }
+            else
+            {
+                return;
             }
 
             MemoryStream strem = new MemoryStream(data);

@@ -90,12 +90,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         }
 
         /// <summary>
-        /// Returns null, not an empty array, when there is no attachments element; each attachment
-        /// needs src, desc and index attributes or Value throws.
+        /// Returns null, not an empty array, when there is no element or no attachments element;
+        /// each attachment needs src, desc and index attributes or Value throws.
         /// </summary>
         private WheelAttachment[] gatherAttachments(XElement attachment, PackToLoad pack)
         {
-            if (attachment.Element("attachments") == null)
+            if (attachment == null || attachment.Element("attachments") == null)
                 return null;
 
             IEnumerable<WheelAttachment> result =
@@ -130,11 +130,16 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 category = ((string)tag.Attribute("category")).Trim().Replace("\n", "");
                 if (!String.IsNullOrEmpty(type))
                 {
-                    // A tag with both type and category becomes "type_category_value", so a
-                    // caption tag with category Experiment and an empty value yields
-                    // "cmpCaption_Experiment", the string isMLSFullVersion looks for.
+                    // A tag with both type and category becomes "type_category_value", and
+                    // "type_category" when the value is empty, so a caption tag with category
+                    // Experiment and an empty value yields "cmpCaption_Experiment", the string
+                    // isMLSFullVersion looks for.
                     if (!String.IsNullOrEmpty(category))
-                        current = type + "_" + category + "_" + tag.Value.Trim().Replace("\n", ""); //super hack To verify if this project is a Team or Race challenge by including Team or Race in its tags
+                    {
+                        current = type + "_" + category;
+                        if (!String.IsNullOrEmpty(tag.Value.Trim()))
+                            current += "_" + tag.Value.Trim().Replace("\n", ""); //super hack To verify if this project is a Team or Race challenge by including Team or Race in its tags
+                    }
                     else
                         current = type;
                     if (concatenatedList == null)

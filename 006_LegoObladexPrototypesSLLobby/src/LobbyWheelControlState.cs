@@ -266,12 +266,13 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 case 0:
                     if (!show)
                     {
-                        if (WheelStates[1].Shown)
+                        // The single search wheel has no wheels to its right.
+                        if (WheelStates.Length > 1 && WheelStates[1].Shown)
                         {
                      
                             throw new Exception("cant hide wheel 1 with wheel 2 showing");
                         }
-                        if (WheelStates[2].Shown)
+                        if (WheelStates.Length > 2 && WheelStates[2].Shown)
                         {
                             throw new Exception("cant hide wheel 1 with wheel 3 showing");
                         }

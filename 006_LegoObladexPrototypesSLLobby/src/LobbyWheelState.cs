@@ -227,6 +227,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 // ShowWheel is false.
                 if (!show) {
                 UpdateArrowsState(new LobbyWheelArrowsState(false, false, false));
+                    HideAnim.Begin();
                 }
                 else
                 {
@@ -380,11 +381,13 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     UpdateItemsStart = DateTime.Now;
                     UpdateItemsItemsSet = false;
                     UpdateItemsStarted = false;
+                    CompositionTarget.Rendering -= CompositionTarget_Rendering;
                     CompositionTarget.Rendering += CompositionTarget_Rendering;
                 }
                 UpdateVisibility(show);
             }
-            else
+            // A wheel hidden just above takes the new items at once, as does one already hidden.
+            if (!ShowWheel)
             {
                 link.setItems(UpdateItemsItems);
                 // calcPanelIndex always returns 0, so new items always start at the first child.
@@ -408,8 +411,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             {
                 ShowAnim.Stop();
                 
-                // Ticks are 100 ns units, so 500 ticks is only 0.05 ms. The callback is never
-                // unsubscribed and keeps running on every frame.
+                // Ticks are 100 ns units, so 500 ticks is only 0.05 ms. The callback unsubscribes
+                // once the items are set.
                 if (DateTime.Now.Ticks - UpdateItemsStart.Ticks > 500)
                 {
                     link.setItems(UpdateItemsItems);
@@ -417,6 +420,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     if (UpdateItemsItems.Count > 0)
                         SetOffset(WheelIndex);
                     UpdateItemsItemsSet = true;
+                    CompositionTarget.Rendering -= CompositionTarget_Rendering;
                     ShowAnim.Begin();
                 }
             }

@@ -219,8 +219,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             if (grp != null)
             {
                 // A group shows the attachments of its first sub-entry and falls back to its own
-                // when those are null. This needs at least one sub-entry.
-                WheelAttachment[] attachments = grp.SubEntries.FirstOrDefault().WheelAttachments;
+                // when those are null or it has no sub-entry.
+                WheelAttachment[] attachments = grp.SubEntries.Select(s => s.WheelAttachments).FirstOrDefault();
                 if (attachments == null) attachments = grp.WheelAttachments;
                 contextPanel.bindAttachment(attachments, editor);
             }
@@ -537,16 +537,21 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                         var contentPacksRoot = editor.ResourcesRoot + Path.DirectorySeparatorChar + "ContentPacks" + Path.DirectorySeparatorChar;
 
                         // Files under ResourcesRoot/ContentPacks/ are templates and produce a new
-                        // project. Anything else opens in place. A missing file does nothing.
+                        // project. Anything else opens in place. A missing file opens nothing and
+                        // clears the wait indicator, so the lobby takes keys again.
                         if (fileName.StartsWith(contentPacksRoot))
                         {
                             if (File.Exists(fileName))
                                 editor.CreateNewProjectFromTemplate(fileName);
+                            else
+                                indicator.IsBusy = false;
                         }
                         else
                         {
                             if (File.Exists(fileName))
                                 editor.OpenProject(fileName);
+                            else
+                                indicator.IsBusy = false;
                         }
                     }
 

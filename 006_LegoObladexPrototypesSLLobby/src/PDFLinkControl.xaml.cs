@@ -44,8 +44,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             if (!string.IsNullOrEmpty(this.attachmentPath))
             {
-                // Any failure while opening the PDF is swallowed, so a click that fails shows no
-                // error to the user.
+                // A failure while opening the PDF is shown to the user.
                 try
                 {
                     var editor = X3EditorWrapper.GetInstance();
@@ -55,8 +54,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                         editor.OpenPdf(this.attachmentPath);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
             }
         }

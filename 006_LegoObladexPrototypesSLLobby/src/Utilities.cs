@@ -19,14 +19,14 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         public static BitmapImage CreateImage(string imgPath)
         {
             BitmapImage bitmapImage = null;
-            // Returns null when the path is null, empty or names no existing file, so callers must
-            // accept a missing image.
-            if (string.IsNullOrEmpty(imgPath) || !File.Exists(imgPath))
+            // Returns null when the path is null or empty, or out of browser names no existing file,
+            // so callers must accept a missing image.
+            if (string.IsNullOrEmpty(imgPath) || (Application.Current.IsRunningOutOfBrowser && !File.Exists(imgPath)))
             {
                 return bitmapImage;
             }
             // Out of browser, the file is read into memory and decoded from there; in the browser,
-            // the path is treated as a relative URI instead.
+            // the path is treated as a URI, relative or absolute, instead.
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 // Slashes are turned into the platform separator so the file APIs accept paths
@@ -41,7 +41,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             }
             else
             {
-                bitmapImage = new BitmapImage(new Uri(imgPath, UriKind.Relative));
+                bitmapImage = new BitmapImage(new Uri(imgPath, UriKind.RelativeOrAbsolute));
             }
 
             return bitmapImage;

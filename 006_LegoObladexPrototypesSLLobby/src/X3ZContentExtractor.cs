@@ -256,9 +256,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             byte[] data = new byte[BLOCKSIZE];
             Stream extractStream = null;
             string filename = entry.Name;
-            // This compares the full entry name, so only a title at the archive root gets the
-            // file-name substitution below.
-            if (filename.Equals(titleFileName))
+            // This compares the entry's file name, as the caller does, so a title in any folder of
+            // the archive gets the file-name substitution below.
+            if (Path.GetFileName(filename).Equals(titleFileName))
             {
                 if (extractedproject == ExtractProject.TemplateProject)
                 {
@@ -438,13 +438,14 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// <param name="extractedproject">extracted project flag</param>
         private void ExtractFileContents(ExtractProject extractedproject, bool isVersionChange)
         {
+            FileStream fs = null;
             try
             {
                 //we have to open the file this way as we arent allowed to use default .net c# ZipFile implementation.
                 // Here we are going to read from packed project, original read from the template project and the user read from before selecting lobby most recnet list
                 // read the 'zip content' of the files
 
-                FileStream fs = File.OpenRead(zipFileName);
+                fs = File.OpenRead(zipFileName);
                 // Entries are matched on file name only, so a lobby file in any folder of the
                 // archive counts. If a name appears twice, the later entry overwrites the
                 // property.
@@ -547,6 +548,11 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     // and keeps the archive locked.
                     zippedFile.IsStreamOwner = true; // Makes close also shut the underlying stream
                     zippedFile.Close(); // Ensure we release resources
+                }
+                else if (fs != null)
+                {
+                    // A file that is not a zip archive is closed here, as no ZipFile owns it.
+                    fs.Close();
                 }
             }
 

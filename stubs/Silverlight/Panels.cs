@@ -421,6 +421,8 @@ namespace System.Windows.Controls
             var size = TextExtent(double.PositiveInfinity);
             if (TextWrapping == TextWrapping.Wrap && !double.IsNaN(Width))
                 size.Width = Width;
+            if (!double.IsNaN(Height))
+                size.Height = Height;
             return size;
         }
 

@@ -44,6 +44,13 @@ namespace Tests.DeepZoom
             Input.Click(reader.main_btn);
             Input.Click("btn_mainimage_change");
             Assert.Equal("new.png", ((TextBlock)Input.Find("text_mainimage_filename")).Text);
+            // A zoom that is not a number keeps the popup open, with the picked image, until it is mended.
+            var zoom = (TextBox)Input.Find("zoomlevel");
+            zoom.Text = "big";
+            Input.Click("btn_mainimage_save");
+            Assert.Contains(Screen.Shown, r => r is ChildWindow);
+            Assert.Equal("Please enter valid numbers for the zoom and the position", Plugin.MessagesShown.Last());
+            zoom.Text = "1";
             Input.Click("btn_mainimage_save");
             Input.Click(reader.blocks_btn);
             ((TextBox)Input.Find("text_blocks")).Text = "3";

@@ -73,6 +73,15 @@ namespace Tests.DeepZoom
             Assert.Equal(MediaElementState.Paused, page.videoControl.State);
             Assert.InRange(page.videoControl.Position.TotalSeconds, 3.0, 3.1);
             Assert.True(page.program.doHighlighting);
+
+            // A later lesson with a glow per block shows each block's own glow.
+            var own = FakeGuide.Bitmap(20, 20);
+            blocks = new Collection<BlockElement> { Block(1, 10, 20, 30, 40, 1.5, 3, glow: "a.png"), Block(2, 100, 100, 20, 20, 4, 5, glow: "b.png") };
+            page.Init(PluginType.ProgramAnimation, Picture(400, 300), new MemoryStream(new byte[100]), blocks, new Dictionary<string, System.Windows.Media.Imaging.BitmapImage> { ["a.png"] = glow, ["b.png"] = own }, 1, 0, 0, "Large");
+            Clock.Run();
+            Input.Click(page.program.clickCanvas, 110, 110);
+            Clock.Advance(500);
+            Assert.Contains(page.program.programcanvas.Children.OfType<Image>(), i => i.Source == own);
         }
 
         [Fact]
@@ -85,9 +94,12 @@ namespace Tests.DeepZoom
             page.Init(PluginType.ProgramGuide, Picture(800, 600), new Collection<BlockElement>(), null, 1.0, 0, 0, "Full", "");
             Clock.Run();
             var scale = (ScaleTransform)page.program.programcanvas.RenderTransform;
-            // The picture is wider than its 400 px area by more than it is higher, so the width decides.
+            // The picture overflows its 400 px width by more pixels than its height, but its height by
+            // the larger ratio, so the height decides and the whole picture fits.
             Assert.Equal(400, page.program.ContainerWidth);
-            Assert.Equal(400 * 0.99 / 800, scale.ScaleX, 6);
+            Assert.True(page.program.ContainerHeight < 300);
+            Assert.Equal(page.program.ContainerHeight * 0.99 / 600, scale.ScaleX, 6);
+            Assert.True(page.program.getImageOffsetY() >= 0);
             Assert.Equal(Visibility.Visible, page.zoom.zoomInbtn.Visibility);
 
             double fitted = scale.ScaleX;
@@ -98,6 +110,13 @@ namespace Tests.DeepZoom
             Assert.Equal(fitted + 0.01, ((ScaleTransform)page.program.programcanvas.RenderTransform).ScaleX, 6);
             Input.Click(page.zoom.zoomNormalbtn);
             Assert.Equal(fitted, ((ScaleTransform)page.program.programcanvas.RenderTransform).ScaleX, 6);
+
+            // A page that leaves the window no longer listens for resizes.
+            var content = Application.Current.Host.Content;
+            var resized = content.GetType().GetField("Resized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Screen.Detach(page);
+            Clock.Run();
+            Assert.Null(resized.GetValue(content));
         }
 
         [Fact]

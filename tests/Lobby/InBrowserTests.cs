@@ -30,6 +30,8 @@ namespace Tests.Lobby
             Show(Page);
             Assert.Equal(new[] { "Robot Educator", "Design Engineering" }, Wheel(0));
             Assert.Equal(new[] { "Basics" }, Wheel(1));
+            // The browser asks for the pack's background by its address beside the app.
+            Assert.Equal(new Uri(Path.Combine(bin, "A", "bg.png")), ((System.Windows.Media.Imaging.BitmapImage)Page.bgimage2.Source).UriSource);
         }
     }
 }

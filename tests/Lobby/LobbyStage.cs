@@ -68,12 +68,11 @@ namespace Tests.Lobby
 
         internal static byte[] Text(string text) { return System.Text.Encoding.UTF8.GetBytes(text); }
 
-        /// <summary>Tags as the packs write them: "TYPE_Category_Value", or a whole tag such as "cmpCaption_Open" as the type.</summary>
+        /// <summary>Tags as the packs write them: "TYPE_Category_Value", or "TYPE_Category" (such as "cmpCaption_Open") with no value.</summary>
         internal static string Tags(params string[] tags)
         {
-            return "<tags>" + string.Concat(tags.Select(t => t.Split('_')).Select(t => t.Length == 3
-                ? "<tag type=\"" + t[0] + "\" category=\"" + t[1] + "\">" + t[2] + "</tag>"
-                : "<tag type=\"" + string.Join("_", t) + "\" category=\"\"/>")) + "</tags>";
+            return "<tags>" + string.Concat(tags.Select(t => t.Split('_')).Select(t =>
+                "<tag type=\"" + t[0] + "\" category=\"" + t[1] + "\">" + (t.Length == 3 ? t[2] : "") + "</tag>")) + "</tags>";
         }
 
         /// <summary>A Project element whose archive is made in the pack's Projects folder (no archive when title is null).</summary>

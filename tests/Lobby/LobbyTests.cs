@@ -12,19 +12,20 @@ namespace Tests.Lobby
 {
     public class LobbyTests : LobbyStage
     {
-        /// <summary>Two packs: the lighter one is written second, so the wheel must sort by weight.</summary>
+        /// <summary>Two packs: the lighter one is written second, so the wheel must sort by weight. A project and a
+        /// group come without a preview.</summary>
         private void Fill()
         {
             string a = PackFolder("A"), b = PackFolder("B");
             Pack("A", "Design Engineering", 2,
-                Category("Projects", Project(a, "P4.zip", "Robot Arm", Tags("HW_Hardware_Medium Motor"))) +
+                Category("Projects", Project(a, "P4.zip", "Robot Arm", Tags("HW_Hardware_Medium Motor")).Replace("<preview/>", "")) +
                 Category("Experiments", Project(a, "P6.zip", "Temperature", Tags("HW_Hardware_Sensor")), "<datalogging/>"),
                 Tags("CP_Content Packs_Design Engineering"), color: "#0088FF", background: "bg2.png");
             Pack("B", "Robot Educator", 1,
                 Category("Basics", Project(b, "P1.zip", "Straight Move", Tags("HW_Hardware_Large Motor")) + Project(b, "P2.zip", "Stop at Line", Tags("HW_Hardware_Color Sensor"))) +
                 Category("Start", Project(b, "New.zip", null, Tags("cmpCaption_Programming"))) +
                 Category("Teachers", "", Tags("teacherVersion_true")) +
-                Category("Recent", "", Tags("cmpCaption_OpenRecent")),
+                Category("Recent", "", Tags("cmpCaption_OpenRecent")).Replace("<preview><title>Recent</title><description>About Recent</description></preview>", ""),
                 Tags("CP_Content Packs_Robot Educator"));
         }
 
@@ -113,11 +114,24 @@ namespace Tests.Lobby
             Assert.Equal("Start", Page.contextPanel.itemCaption.Text);
             Assert.Equal(Visibility.Collapsed, Page.contextPanel.open.Visibility);
 
-            Keys(Key.Up, Key.Right);
+            // A group without a preview leaves the panel as it was.
+            Keys(Key.Down);
+            Clock.Advance(650);
+            Assert.Equal("Start", Page.contextPanel.itemCaption.Text);
+
+            // Back on the packs the project wheel fades out; it comes back with the groups.
+            Keys(Key.Left);
+            Assert.Equal(0, Page.wheelsCtl.GetWheel(2).Opacity);
+            Keys(Key.Right);
+            Assert.Equal(1, Page.wheelsCtl.GetWheel(2).Opacity);
+
+            Keys(Key.Up, Key.Up, Key.Right);
             Input.Click("Straight Move");
             Input.Wheel("panel3Control", -120);
             Clock.Advance(650);
             Assert.Equal("Stop at Line", Page.contextPanel.itemCaption.Text);
+            // The project wheels refilled on the way listen for no more frames.
+            Assert.False(System.Windows.Media.CompositionTarget.HasSubscribers);
         }
 
         [Fact]
@@ -125,6 +139,7 @@ namespace Tests.Lobby
         {
             Fill();
             Start();
+            File.Delete(Path.Combine(PackFolder("B"), "Projects", "P2.zip"));
             Input.Key(Key.Enter);
             Clock.Advance(600);
             Assert.Empty(Editor.Calls);
@@ -135,6 +150,12 @@ namespace Tests.Lobby
             Screen.Detach(Page);
             Clock.Run();
             Show(Page);
+            Assert.False(Page.indicator.IsBusy);
+
+            // A project whose file is gone opens nothing, and the lobby takes keys again.
+            Keys(Key.Down, Key.Enter);
+            Clock.Advance(1500);
+            Assert.Single(Editor.Calls);
             Assert.False(Page.indicator.IsBusy);
 
             Keys(Key.Left, Key.Down, Key.Right, Key.Enter);

@@ -56,6 +56,11 @@ namespace Tests.MenuWheel
             Clock.Advance(500);
             Assert.Equal(cut, pack.TextBlock.Text);
             Assert.Equal(TextWrapping.NoWrap, pack.TextBlock.TextWrapping);
+
+            var project = (ProjectItemControl)Show(new ImageItem(WheelsControlTests.Project(LongTitle + " and a gyro sensor"), false, "", false)).Children[0];
+            Input.Move(project.TextBlock, new Point(1, 1));
+            Clock.Advance(200);
+            Assert.Equal(LongTitle + " and a gyro sensor", project.TextBlock.Text);
         }
 
         [Fact]
@@ -83,7 +88,8 @@ namespace Tests.MenuWheel
         public void CaptionsLightUpUnderTheMouseAndTurnWhiteWhenSelected()
         {
             var caption = new CaptionItem(WheelsControlTests.Group("Basics", 1), "#FF8800", false);
-            var wheel = Show(new MenuControl()).Wheel;
+            var menu = Show(new MenuControl());
+            var wheel = menu.Wheel;
             wheel.setItems(new List<System.Windows.Controls.Panel> { caption });
             var text = (System.Windows.Controls.TextBlock)caption.Children[0];
             Assert.Equal(dummyEncapsulator.GetColorFromHex("#FF8800"), ((SolidColorBrush)text.Foreground).Color);
@@ -93,6 +99,13 @@ namespace Tests.MenuWheel
             caption.Selected = true;
             caption.CurState = MenuItem.State.Normal;
             Assert.Equal(Colors.White, ((SolidColorBrush)text.Foreground).Color);
+
+            // Arrows light up too, also on a wheel that no one listens to.
+            Input.Move(menu._topArrow, new Point(1, 1));
+            Assert.Equal(dummyEncapsulator.GetColorFromHex("#42b0fd"), ((SolidColorBrush)menu._topArrow.Fill).Color);
+            Input.Move(menu._botArrow, new Point(1, 1));
+            Input.Leave();
+            Assert.Empty(Report.Errors);
 
             var bad = new CaptionItem(WheelsControlTests.Group("Other", 1), "red", false);
             Assert.Equal(dummyEncapsulator.GetColorFromHex("#606060"), ((SolidColorBrush)((System.Windows.Controls.TextBlock)bad.Children[0]).Foreground).Color);

@@ -92,6 +92,12 @@ namespace Tests.MenuWheel
             Assert.Equal(0, items[0].Opacity);
             Assert.False(items[0].IsHitTestVisible);
             Assert.Equal(-0.57, (double)items[0].GetValue(StraightWheelMenu.OrgAngleProperty), 6);
+
+            // A wheel left at its declared Spacing (10) and Offset (-1.5) places its items by them.
+            var plain = new StraightWheelMenu();
+            plain.setItems(new List<System.Windows.Controls.Panel> { new CaptionItem(Group("A", 1), "#FF8800", false), new CaptionItem(Group("B", 1), "#FF8800", false) });
+            plain.WheelAngle = 0.5;
+            Assert.Equal(-1.5 + 2 * System.Math.PI / 10 + 0.5, (double)plain.Children[1].GetValue(StraightWheelMenu.AngleProperty), 6);
         }
 
         [Fact]
