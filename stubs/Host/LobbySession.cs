@@ -1,4 +1,4 @@
-// The editor's start of the lobby plug-in (part 001): MEF composes the plug-in's assemblies with the
+// The editor's start of the lobby plug-in (the LobbyPlugin part): MEF composes the plug-in's assemblies with the
 // editor stand-in, the editor asks the exported ICreateLobby for its view and shows it.
 using Lego.Obladex.Prototypes.SL.LobbyPlugin;
 using NationalInstruments.X3.PluginInterfaces;
@@ -15,7 +15,7 @@ namespace Host
 
         /// <summary>
         /// The lobby's own App in the browser, where no editor calls MainPage.Init: the pack loader
-        /// (X3EditorWrapper) and the wheel tiles of part 003 (TextManipulation) still look the editor up,
+        /// (X3EditorWrapper) and the wheel tiles of the MenuWheel part (TextManipulation) still look the editor up,
         /// so the host puts its editor stand-in there.
         /// </summary>
         public static Session InBrowser(Options options)

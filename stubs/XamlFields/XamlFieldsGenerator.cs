@@ -33,21 +33,22 @@ namespace XamlFields
                 var text = pair.Left;
                 var compilation = pair.Right.Left;
                 pair.Right.Right.GlobalOptions.TryGetValue("build_property.AssemblyName", out var assemblyName);
-                var source = Generate(text, compilation, assemblyName ?? compilation.AssemblyName);
+                pair.Right.Right.GlobalOptions.TryGetValue("build_property.MSBuildProjectDirectory", out var projectDirectory);
+                var source = Generate(text, compilation, assemblyName ?? compilation.AssemblyName, projectDirectory);
                 if (source != null)
                     spc.AddSource(Path.GetFileNameWithoutExtension(text.Path) + "_" + (uint)text.Path.GetHashCode() + ".g.cs", source);
             });
         }
 
-        /// <summary>The path of the XAML below the part's src folder, as it is embedded.</summary>
-        private static string RelativePath(string path)
+        /// <summary>The path of the XAML below the part's project folder, as it is embedded.</summary>
+        private static string RelativePath(string path, string projectDirectory)
         {
             var normalized = path.Replace('\\', '/');
-            int src = normalized.LastIndexOf("/src/");
-            return src < 0 ? Path.GetFileName(path) : normalized.Substring(src + 5);
+            var root = projectDirectory?.Replace('\\', '/').TrimEnd('/') + "/";
+            return projectDirectory != null && normalized.StartsWith(root) ? normalized.Substring(root.Length) : Path.GetFileName(path);
         }
 
-        private static string Generate(AdditionalText text, Compilation compilation, string assemblyName)
+        private static string Generate(AdditionalText text, Compilation compilation, string assemblyName, string projectDirectory)
         {
             var content = text.GetText()?.ToString();
             if (content == null)
@@ -83,7 +84,7 @@ namespace XamlFields
             sb.AppendLine("                return;");
             sb.AppendLine("            }");
             sb.AppendLine("            _contentLoaded = true;");
-            sb.AppendLine("            global::System.Windows.Application.LoadComponent(this, new global::System.Uri(\"/" + assemblyName + ";component/" + RelativePath(text.Path) + "\", global::System.UriKind.Relative));");
+            sb.AppendLine("            global::System.Windows.Application.LoadComponent(this, new global::System.Uri(\"/" + assemblyName + ";component/" + RelativePath(text.Path, projectDirectory) + "\", global::System.UriKind.Relative));");
             foreach (var f in fields)
                 sb.AppendLine("            this." + Identifier(f.name) + " = ((" + f.type + ")(this.FindName(\"" + f.name + "\")));");
             sb.AppendLine("        }");

@@ -1,4 +1,4 @@
-// Part 002: the authoring panel (main image, video, blocks, save) and the block tree editor.
+// The DeepZoom part: the authoring panel (main image, video, blocks, save) and the block tree editor.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

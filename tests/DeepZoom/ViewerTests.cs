@@ -1,4 +1,4 @@
-// Part 002: the program picture viewers (Page2 for the program guide, Page1 for the animation).
+// The DeepZoom part: the program picture viewers (Page2 for the program guide, Page1 for the animation).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Part 006's own App in the browser: the packs listed in lobbyInBrowser.xml, downloaded beside the app.
+// The Lobby part's own App in the browser: the packs listed in lobbyInBrowser.xml, downloaded beside the app.
 using System;
 using System.IO;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Parts 001 and 006: content packs and project archives made on disk, and the lobby composed with MEF
+// The LobbyPlugin and Lobby parts: content packs and project archives made on disk, and the lobby composed with MEF
 // and shown as the editor does it.
 using System;
 using System.Collections.Generic;
@@ -102,7 +102,7 @@ namespace Tests.Lobby
 
         protected string PackFolder(string folder) { return Path.Combine(Language, "Core", folder); }
 
-        /// <summary>The editor's start: MEF composes 001 with the editor, Create() builds the lobby, the window shows it.</summary>
+        /// <summary>The editor's start: MEF composes the LobbyPlugin part with the editor, Create() builds the lobby, the window shows it.</summary>
         protected MainPage Start()
         {
             var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(LobbyCreator).Assembly), new AssemblyCatalog(typeof(MainPage).Assembly)));

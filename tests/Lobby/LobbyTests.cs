@@ -1,4 +1,4 @@
-// Part 001/006: the lobby as the editor starts it, over content packs and project archives on disk.
+// The LobbyPlugin and Lobby parts: the lobby as the editor starts it, over content packs and project archives on disk.
 using System.IO;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Part 006's search view, entered from the lobby the editor started.
+// The Lobby part's search view, entered from the lobby the editor started.
 using System.IO;
 using System.Linq;
 using System.Windows;

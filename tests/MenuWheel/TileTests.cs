@@ -1,4 +1,4 @@
-// Part 003: the content-pack and project tiles, the captions, and the App shell.
+// The MenuWheel part: the content-pack and project tiles, the captions, and the App shell.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Part 003: the three-wheel menu as part 006 fills and drives it.
+// The MenuWheel part: the three-wheel menu as the Lobby part fills and drives it.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Parts 004 (program guide) and 005 (program animation) as the editor's guided help loads them.
+// The ProgramGuide and ProgramAnimation parts as the editor's guided help loads them.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
