@@ -57,12 +57,12 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             typeof(string), typeof(ProgramAnimationControl),
             new PropertyMetadata(new PropertyChangedCallback(MainImageFileNameChanged)));
 
-        public static readonly DependencyProperty VideoPropertyName = DependencyProperty.Register(
+        public static readonly DependencyProperty VideoFileNameProperty = DependencyProperty.Register(
             "VideoFileName",
             typeof(string), typeof(ProgramAnimationControl),
             new PropertyMetadata(new PropertyChangedCallback(VideoFileNameChanged)));
 
-        public static readonly DependencyProperty BlocksPropertyName = DependencyProperty.Register(
+        public static readonly DependencyProperty BlocksProperty = DependencyProperty.Register(
             "Blocks",
             typeof(string), typeof(ProgramAnimationControl),
             new PropertyMetadata(new PropertyChangedCallback(BlocksChanged)));
@@ -134,8 +134,8 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             SetBinding(SlideTypeProperty, new System.Windows.Data.Binding("SlideType"));
             SetBinding(PositionXProperty, new System.Windows.Data.Binding("PositionX"));
             SetBinding(PositionYProperty, new System.Windows.Data.Binding("PositionY"));
-            SetBinding(VideoPropertyName, new System.Windows.Data.Binding("VideoFileName"));
-            SetBinding(BlocksPropertyName, new System.Windows.Data.Binding("Blocks"));
+            SetBinding(VideoFileNameProperty, new System.Windows.Data.Binding("VideoFileName"));
+            SetBinding(BlocksProperty, new System.Windows.Data.Binding("Blocks"));
             // Writing ControlLoaded on the data object reaches ControlLoaded here, which calls
             // InitControl.
             SetBinding(ControlLoadedProperty, new System.Windows.Data.Binding("ControlLoaded"));

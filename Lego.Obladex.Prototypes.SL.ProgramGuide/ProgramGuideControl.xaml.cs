@@ -33,7 +33,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
             DependencyProperty.Register("MainImageFileName", typeof(string), typeof(ProgramGuideControl),
             new PropertyMetadata(new PropertyChangedCallback(MainImageFileNameChanged)));
 
-        public static readonly DependencyProperty BlocksPropertyName =
+        public static readonly DependencyProperty BlocksProperty =
             DependencyProperty.Register("Blocks", typeof(string), typeof(ProgramGuideControl),
             new PropertyMetadata(new PropertyChangedCallback(BlocksChanged)));
 
@@ -99,7 +99,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
             this.SetBinding(ProgramGuideControl.SlideTypeProperty, new Binding("SlideType"));
             this.SetBinding(ProgramGuideControl.PositionXProperty, new Binding("PositionX"));
             this.SetBinding(ProgramGuideControl.PositionYProperty, new Binding("PositionY"));
-            this.SetBinding(ProgramGuideControl.BlocksPropertyName, new Binding("Blocks"));
+            this.SetBinding(ProgramGuideControl.BlocksProperty, new Binding("Blocks"));
             this.SetBinding(ProgramGuideControl.ClickTextBlockProperty, new Binding("ClickTextBlock"));
             // Binding paths must match the ProgramGuideSimpleData property names. The bindings
             // resolve only once the DataContext is that object.
