@@ -109,7 +109,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// Highlight bitmaps keyed by media file name, so blocks that share a highlight image share
         /// one entry.
         /// </summary>
-        private Dictionary<string, BitmapImage> highlighImagesLookup;
+        private Dictionary<string, BitmapImage> highlightImagesLookup;
 
         public ProgramAnimationControl()
         {
@@ -121,7 +121,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             // Created once. BlocksChanged clears and refills this instance rather than replacing
             // it.
             blocks = new ObservableCollection<BlockElement>( );
-            highlighImagesLookup = new Dictionary<string, BitmapImage>( );
+            highlightImagesLookup = new Dictionary<string, BitmapImage>( );
             
             //Crate Binding for Main Image and Video to save images
             SetBinding(MainImageFileNameProperty, new System.Windows.Data.Binding("MainImageFileName"));
@@ -252,7 +252,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             Page1.editor = X3Editor;
 
             //Initialize Program Animation UI
-            Page1.Init(PluginType.ProgramAnimation, mainImage, ms, blocks, highlighImagesLookup, zoomLevelValue, positionX, positionY, slideType);
+            Page1.Init(PluginType.ProgramAnimation, mainImage, ms, blocks, highlightImagesLookup, zoomLevelValue, positionX, positionY, slideType);
 
             //Initialize Data Reader UI
             DataReader.LoadData(mainImageFileName, videoPoster, videoFileName, msVid, blocks, zoomLevelValue, slideNo, slideType, positionX, positionY, clickTextBlock);
@@ -272,7 +272,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         }//ControlLoaded
 
         /// <summary>
-        /// Walks the block tree depth-first, children included, and fills highlighImagesLookup with
+        /// Walks the block tree depth-first, children included, and fills highlightImagesLookup with
         /// one bitmap per distinct highlight file name.
         /// </summary>
         private void LoadHighlightImages(ObservableCollection<BlockElement> blockdata)
@@ -293,9 +293,9 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
                         BitmapImage blockHighlightImage;
                         // Dictionary.Add throws on a duplicate key. A file name already present
                         // keeps its first bitmap, and the one just decoded is dropped.
-                        if (!highlighImagesLookup.TryGetValue(element.HighlightImage, out blockHighlightImage))
+                        if (!highlightImagesLookup.TryGetValue(element.HighlightImage, out blockHighlightImage))
                         {
-                            highlighImagesLookup.Add(element.HighlightImage, image);
+                            highlightImagesLookup.Add(element.HighlightImage, image);
                         }
                     }
                     if ((element.Children != null) && (element.Children.Count > 0))
@@ -307,7 +307,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
                 catch (Exception)
                 {
                     //Error all ready logged
-                    this.highlighImagesLookup.Clear( );
+                    this.highlightImagesLookup.Clear( );
                 }
             }//ForEach block in blocks
         }//LoadHighlightImages
@@ -328,7 +328,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
 
             if (string.IsNullOrEmpty(str))
             {
-                control.highlighImagesLookup.Clear();
+                control.highlightImagesLookup.Clear();
                 return;
             }
             
@@ -675,7 +675,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             // Cleared so the next InitControl decodes the highlight images for the new block set.
             // The serialized XML goes to the data object and returns through the Blocks binding to
             // BlocksChanged, which refills the blocks field. The parameter here hides that field.
-            highlighImagesLookup.Clear();
+            highlightImagesLookup.Clear();
             //Create the Serlialize XML for updating the Data Context
             ObservableCollection<BlockElement> b = blocks;
             ProgramAnimationControlSimpleData dataContext =

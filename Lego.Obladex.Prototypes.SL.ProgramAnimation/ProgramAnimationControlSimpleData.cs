@@ -47,7 +47,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         private string videoFileName;
         private string blocks;
         private string controlLoaded;
-        private List<string> highlightImges = new List<string>();
+        private List<string> highlightImages = new List<string>();
         #endregion
 
         #region Construction and Destruction
@@ -181,9 +181,9 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         public IEnumerable<string> GetFileNameList()
         {
             List<string> fileNamesList = new List<string>();
-            List<string> highlighImagesList = new List<string>();
+            List<string> highlightImagesList = new List<string>();
             // The highlight names are collected afresh on every call.
-            this.highlightImges.Clear();
+            this.highlightImages.Clear();
             fileNamesList.Add(MainImageFileName);
             fileNamesList.Add(VideoFileName);
             
@@ -192,12 +192,12 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             {
                 //Deserialize the data passed from the x3 control
                 var bs = XMLSerializer.Deserialize<Collection<BlockElement>>(Blocks);
-                highlighImagesList = AddHighlightImagesFile(bs);
-                foreach (string hile in highlighImagesList)
+                highlightImagesList = AddHighlightImagesFile(bs);
+                foreach (string highlightImage in highlightImagesList)
                 {
-                    if (!string.IsNullOrEmpty(hile))
+                    if (!string.IsNullOrEmpty(highlightImage))
                     {
-                        fileNamesList.Add(hile);
+                        fileNamesList.Add(highlightImage);
                     }
                 }
             }
@@ -205,7 +205,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         }
 
         /// <summary>
-        /// The recursion appends to the same highlightImges field, so the nested calls' return
+        /// The recursion appends to the same highlightImages field, so the nested calls' return
         /// values need not be collected.
         /// </summary>
         private List<string> AddHighlightImagesFile(Collection<BlockElement> blocks)
@@ -214,14 +214,14 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             {
                 if (!string.IsNullOrEmpty(block.HighlightImage))
                 {
-                    this.highlightImges.Add(block.HighlightImage);
+                    this.highlightImages.Add(block.HighlightImage);
                 }
                 if (block.Children.Count > 0)
                 {
                     this.AddHighlightImagesFile(block.Children);
                 }
             }
-            return this.highlightImges;
+            return this.highlightImages;
         }
 
         #endregion
