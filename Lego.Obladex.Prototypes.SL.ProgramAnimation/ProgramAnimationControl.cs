@@ -315,11 +315,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the blocks information
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void BlocksChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void BlocksChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             // Cleared first, so an empty value or a failed parse leaves no blocks. Only the empty
             // case also clears the highlight lookup.
@@ -352,11 +352,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// MEthod to handle changes to the main image file name
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void MainImageFileNameChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void MainImageFileNameChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string str = e.NewValue as string;
 
@@ -376,11 +376,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the zoom level value
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void ZoomLevelChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void ZoomLevelChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string zoomLevelVal = e.NewValue as string;
             if (string.IsNullOrEmpty(zoomLevelVal))
@@ -399,11 +399,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the slide number
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void SlideNoChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void SlideNoChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string slideVal = e.NewValue as string;
             if (string.IsNullOrEmpty(slideVal))
@@ -422,11 +422,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the slide type
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void SlideTypeChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void SlideTypeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string slideTypeVal = e.NewValue as string;
             if (string.IsNullOrEmpty(slideTypeVal))
@@ -443,11 +443,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the x axis position
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void PositionXChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void PositionXChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string positionVal = e.NewValue as string;
             if (string.IsNullOrEmpty(positionVal))
@@ -466,11 +466,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the y axis position
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void PositionYChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void PositionYChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string positionVal = e.NewValue as string;
             if (string.IsNullOrEmpty(positionVal))
@@ -487,11 +487,11 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         /// <summary>
         /// Method to handle changes to the video file name
         /// </summary>
-        /// <param name="doHelp"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void VideoFileNameChanged(DependencyObject doHelp, DependencyPropertyChangedEventArgs e)
+        private static void VideoFileNameChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var control = (ProgramAnimationControl)doHelp;
+            var control = (ProgramAnimationControl)sender;
 
             string str = e.NewValue as string;
 
