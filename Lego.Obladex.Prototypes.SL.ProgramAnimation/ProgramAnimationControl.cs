@@ -286,7 +286,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
                     if (!string.IsNullOrEmpty(element.HighlightImage))
                     {
                         //load the main image and store it locally
-                        byte[] blockHighlightImageBytes = ActivityAPI.MediaDictionary.GetFileData(((BlockElement)element).HighlightImage);
+                        byte[] blockHighlightImageBytes = ActivityAPI.MediaDictionary.GetFileData(element.HighlightImage);
                         BitmapImage image = new BitmapImage();
                         image.SetSource(new MemoryStream(blockHighlightImageBytes));
 

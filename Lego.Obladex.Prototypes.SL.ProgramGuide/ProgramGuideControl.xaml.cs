@@ -244,7 +244,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
                 return;
             }
 
-            control.mainImageFileName = (string)newValue;
+            control.mainImageFileName = newValue;
         }
 
         /// <summary>
