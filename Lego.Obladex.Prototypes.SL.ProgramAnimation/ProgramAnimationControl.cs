@@ -196,8 +196,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
         private string DataReader_UploadHighlightImage(string fileName, byte[] data)
         {
             // Returns the file name unchanged. The data bytes are not used here.
-            var file = fileName;
-            return file;
+            return fileName;
         }//UploadHighlightImage
 
         /// <summary>
@@ -677,10 +676,9 @@ namespace Lego.Obladex.Prototypes.SL.ProgramAnimation
             // BlocksChanged, which refills the blocks field. The parameter here hides that field.
             highlightImagesLookup.Clear();
             //Create the Serlialize XML for updating the Data Context
-            ObservableCollection<BlockElement> b = blocks;
             ProgramAnimationControlSimpleData dataContext =
                 (ProgramAnimationControlSimpleData)this.DataContext;
-            dataContext.Blocks = XMLSerializer.Serialize<ObservableCollection<BlockElement>>(b);
+            dataContext.Blocks = XMLSerializer.Serialize<ObservableCollection<BlockElement>>(blocks);
         }
         #endregion
     }//ProgramAnimationControl

@@ -399,8 +399,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
             // stays.
             if (!string.IsNullOrEmpty(fileName) && data != null)
             {
-                string mainImageFileName = fileName;
-                ((ProgramGuideSimpleData)this.DataContext).MainImageFileName = mainImageFileName;
+                ((ProgramGuideSimpleData)this.DataContext).MainImageFileName = fileName;
             }
         }
 
@@ -430,8 +429,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
 
         private void ClickTextBlock_Update(string clickTextBlock)
         {
-            string value = clickTextBlock;
-            ((ProgramGuideSimpleData)this.DataContext).ClickTextBlock = value;
+            ((ProgramGuideSimpleData)this.DataContext).ClickTextBlock = clickTextBlock;
         }
 
         /// <summary>
@@ -440,8 +438,7 @@ namespace Lego.Obladex.Prototypes.SL.ProgramGuide
         /// </summary>
         private void UpdateBlockElements(ObservableCollection<BlockElement> blocks)
         {
-            ObservableCollection<BlockElement> blls = blocks;
-            ((ProgramGuideSimpleData)this.DataContext).Blocks = XMLSerializer.Serialize(blls);
+            ((ProgramGuideSimpleData)this.DataContext).Blocks = XMLSerializer.Serialize(blocks);
         }
 
         /// <summary>
