@@ -176,7 +176,7 @@ namespace System.Windows.Controls
 
         private double[] columnSizes = new double[0], rowSizes = new double[0];
 
-        private static int Clip(int value, int count) { return Math.Max(0, Math.Min(value, count - 1)); }
+        private static int ClampIndex(int value, int count) { return Math.Max(0, Math.Min(value, count - 1)); }
 
         /// <summary>Sizes one axis: pixel tracks as given, auto tracks to their largest single-track child, star tracks share the rest
         /// (when measuring, a star track asks only for its content).</summary>
@@ -191,7 +191,7 @@ namespace System.Windows.Controls
                 if (l.IsAbsolute)
                     sizes[i] = l.Value;
                 else if (l.IsAuto)
-                    sizes[i] = children.Where(c => Clip(index(c), n) == i && span(c) == 1).Select(desired).DefaultIfEmpty(0).Max();
+                    sizes[i] = children.Where(c => ClampIndex(index(c), n) == i && span(c) == 1).Select(desired).DefaultIfEmpty(0).Max();
                 if (!l.IsStar)
                     used += sizes[i];
                 else
@@ -203,7 +203,7 @@ namespace System.Windows.Controls
                 if (!lengths[i].IsStar)
                     continue;
                 if (double.IsInfinity(available) || measuring)
-                    sizes[i] = children.Where(c => Clip(index(c), n) == i && span(c) == 1).Select(desired).DefaultIfEmpty(0).Max();
+                    sizes[i] = children.Where(c => ClampIndex(index(c), n) == i && span(c) == 1).Select(desired).DefaultIfEmpty(0).Max();
                 else
                     sizes[i] = stars > 0 ? rest * lengths[i].Value / stars : 0;
             }
@@ -215,7 +215,7 @@ namespace System.Windows.Controls
 
         private static Rect Cell(double[] cols, double[] rows, UIElement child)
         {
-            int c = Clip((int)child.GetValue(ColumnProperty), cols.Length), r = Clip((int)child.GetValue(RowProperty), rows.Length);
+            int c = ClampIndex((int)child.GetValue(ColumnProperty), cols.Length), r = ClampIndex((int)child.GetValue(RowProperty), rows.Length);
             int cs = Math.Max(1, Math.Min((int)child.GetValue(ColumnSpanProperty), cols.Length - c));
             int rs = Math.Max(1, Math.Min((int)child.GetValue(RowSpanProperty), rows.Length - r));
             return new Rect(cols.Take(c).Sum(), rows.Take(r).Sum(), cols.Skip(c).Take(cs).Sum(), rows.Skip(r).Take(rs).Sum());
@@ -229,7 +229,7 @@ namespace System.Windows.Controls
             // Children first see the pixel sizes of their tracks (infinite for auto), then the solved sizes.
             foreach (var child in Children)
             {
-                int c = Clip((int)child.GetValue(ColumnProperty), cols.Count), r = Clip((int)child.GetValue(RowProperty), rows.Count);
+                int c = ClampIndex((int)child.GetValue(ColumnProperty), cols.Count), r = ClampIndex((int)child.GetValue(RowProperty), rows.Count);
                 double w = cols[c].IsAbsolute ? cols[c].Value : cols[c].IsStar && cols.Count == 1 ? availableSize.Width : infinite.Width;
                 double h = rows[r].IsAbsolute ? rows[r].Value : rows[r].IsStar && rows.Count == 1 ? availableSize.Height : infinite.Height;
                 child.Measure(new Size(w, h));
