@@ -146,7 +146,6 @@ namespace System.Windows.Controls
 
         private void Refresh() { host.Update(Content, ContentTemplate); }
 
-        internal UIElement ContentVisual { get { return host.Visual; } }
         internal override IEnumerable<UIElement> TreeChildren { get { return host.Children; } }
     }
 

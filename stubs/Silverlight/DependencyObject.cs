@@ -225,8 +225,6 @@ namespace System.Windows
                 Notify(dp, old);
         }
 
-        internal bool IsAnimated(DependencyProperty dp) { return animated != null && animated.ContainsKey(dp); }
-
         private static object Coerce(DependencyProperty dp, object value)
         {
             if (value == null || dp.PropertyType.IsInstanceOfType(value))

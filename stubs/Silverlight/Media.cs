@@ -219,14 +219,13 @@ namespace System.Windows.Media
     /// <summary>A path given in the path mini-language; only its bounds are kept (the points it names).</summary>
     public sealed class PathGeometry : Geometry
     {
-        internal string Figures;
         private Rect bounds;
 
         internal static PathGeometry Parse(string data)
         {
             var numbers = Text.RegularExpressions.Regex.Matches(data, @"-?\d*\.?\d+(?:[eE][-+]?\d+)?")
                 .Cast<Text.RegularExpressions.Match>().Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToList();
-            var g = new PathGeometry { Figures = data };
+            var g = new PathGeometry();
             if (numbers.Count >= 2)
             {
                 var xs = numbers.Where((v, i) => i % 2 == 0).ToList();

@@ -85,11 +85,6 @@ namespace System.Windows
             }
         }
 
-        internal bool HasHandlers(RoutedEvent routedEvent)
-        {
-            return handlers != null && handlers.TryGetValue(routedEvent, out var list) && list.Count > 0;
-        }
-
         /// <summary>Calls this element's handlers of the event; a handled event reaches only handlers added with handledEventsToo.</summary>
         internal void InvokeHandlers(RoutedEvent routedEvent, RoutedEventArgs e)
         {
@@ -342,8 +337,6 @@ namespace System.Windows
                 child.Arrange(new Rect(0, 0, finalSize.Width, finalSize.Height));
             return finalSize;
         }
-
-        internal Size CallMeasureOverride(Size available) { return MeasureOverride(available); }
 
         private static double Clamp(double value, double min, double max) { return Math.Max(min, Math.Min(max, value)); }
 
