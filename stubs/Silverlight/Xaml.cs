@@ -184,7 +184,7 @@ namespace System.Windows.Markup
         private static void AddResource(ResourceDictionary rd, XElement child, XamlContext context, List<object> ancestors)
         {
             var value = Create(child, context, ancestors);
-            object key = (object)child.Attribute(X + "Key")?.Value ?? child.Attribute(X + "Name")?.Value ?? (object)(value as Style)?.TargetType;
+            object key = child.Attribute(X + "Key")?.Value ?? child.Attribute(X + "Name")?.Value ?? (object)(value as Style)?.TargetType;
             if (key == null)
                 throw new XamlParseException("A resource needs an x:Key or x:Name.");
             rd.Add(key, value);
