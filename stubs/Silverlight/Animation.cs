@@ -216,8 +216,7 @@ namespace System.Windows.Media.Animation
         /// <summary>Ends the storyboard: the end values stay (HoldEnd), then Completed is raised on the children and on the storyboard.</summary>
         private void Finish()
         {
-            var end = EndTime ?? TimeSpan.Zero;
-            Apply(end);
+            Apply(EndTime ?? TimeSpan.Zero);
             active.Remove(this);
             state = ClockState.Filling;
             if (FillBehavior == FillBehavior.Stop)

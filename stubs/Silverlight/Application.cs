@@ -70,8 +70,7 @@ namespace System.Windows
         /// <summary>Loads "/Assembly;component/Path.xaml" from the assembly's embedded XAML into the component.</summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {
-            string xaml = ReadComponent(resourceLocator);
-            Markup.XamlLoader.Load(xaml, component);
+            Markup.XamlLoader.Load(ReadComponent(resourceLocator), component);
         }
 
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
