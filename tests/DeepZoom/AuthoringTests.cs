@@ -23,7 +23,7 @@ namespace Tests.DeepZoom
             Show(reader);
             reader.MainImageUpdated += (name, bytes) => events.Add("MainImageUpdated " + name + " " + bytes.Length);
             reader.VideoUpdated += (name, bytes) => events.Add("VideoUpdated " + name + " " + bytes.Length);
-            reader.SlideUpdated += (no, type2) => events.Add("SlideUpdated " + no + " " + type2);
+            reader.SlideUpdated += (slideNo, slideType) => events.Add("SlideUpdated " + slideNo + " " + slideType);
             reader.ZoomUpdated += zoom => events.Add("ZoomUpdated " + zoom);
             reader.PositionUpdated += (x, y) => events.Add("PositionUpdated " + x + " " + y);
             reader.ClickTextBlockUpdated += text => events.Add("ClickTextBlockUpdated " + text);
