@@ -63,8 +63,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             searchPanel._topArrow.MouseLeftButtonDown += new MouseButtonEventHandler(SearchPanel_ArrowClick);
             searchPanel._botArrow.MouseLeftButtonDown += new MouseButtonEventHandler(SearchPanel_ArrowClick);
             this.searchPanel.MouseWheel += this.searchPanel_MouseWheel;
-            searchPanel.TopArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
-            searchPanel.BotArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
+            searchPanel.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
+            searchPanel.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
             searchPanel.Wheel.ItemClick += new MouseButtonEventHandler(Wheel_ItemClick);
             refreshMouseOver = new ImageSourceConverter().ConvertFromString("images/refresh_Mouseover.png") as ImageSource;
             refreshMouseLeave = new ImageSourceConverter().ConvertFromString("images/refresh.png") as ImageSource;

@@ -24,8 +24,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         #endregion
 
         #region Public events
-        public event ArrowStatusChanged TopArrowChaged;
-        public event ArrowStatusChanged BotArrowChaged;
+        public event ArrowStatusChanged TopArrowChanged;
+        public event ArrowStatusChanged BotArrowChanged;
 
         #endregion
 
@@ -89,8 +89,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             if (_topArrow.Opacity == 1)
                 _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
 
-            if (TopArrowChaged != null)
-                TopArrowChaged(true);
+            if (TopArrowChanged != null)
+                TopArrowChanged(true);
         }
 
         private void botArrow_MouseMove(object sender, MouseEventArgs e)
@@ -98,24 +98,24 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             if (_botArrow.Opacity == 1)
                 _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
 
-            if (BotArrowChaged != null)
-                BotArrowChaged(true);
+            if (BotArrowChanged != null)
+                BotArrowChanged(true);
         }
 
         private void topArrow_MouseLeave(object sender, MouseEventArgs e)
         {
             _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
 
-            if (TopArrowChaged != null)
-                TopArrowChaged(false);
+            if (TopArrowChanged != null)
+                TopArrowChanged(false);
         }
 
         private void botArrow_MouseLeave(object sender, MouseEventArgs e)
         {
             _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
 
-            if (BotArrowChaged != null)
-                BotArrowChaged(false);
+            if (BotArrowChanged != null)
+                BotArrowChanged(false);
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             panel2Control.MouseWheel += new MouseWheelEventHandler(Scroll_MouseWheel);
             panel3Control.MouseWheel += new MouseWheelEventHandler(Scroll_MouseWheel);
 
-            InitializeArrowEvens();
+            InitializeArrowEvents();
         }
         private void Scroll_MouseWheel(object sender, MouseWheelEventArgs e)
         {
@@ -71,20 +71,20 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             e.Handled = true;
         }
 
-        private void InitializeArrowEvens()
+        private void InitializeArrowEvents()
         {
-            panel1Control.TopArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
-            panel2Control.TopArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
-            panel3Control.TopArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
-            panel1Control.BotArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
-            panel2Control.BotArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
-            panel3Control.BotArrowChaged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
+            panel1Control.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChanged);
+            panel2Control.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChanged);
+            panel3Control.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChanged);
+            panel1Control.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChanged);
+            panel2Control.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChanged);
+            panel3Control.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChanged);
         }
-        private void panelControl_BotArrowChaged(bool insideArrow)
+        private void panelControl_BotArrowChanged(bool insideArrow)
         {
             insideBotArrow = insideArrow;
         }
-        private void panelControl_TopArrowChaged(bool insideArrow)
+        private void panelControl_TopArrowChanged(bool insideArrow)
         {
             insideTopArrow = insideArrow;
         }
