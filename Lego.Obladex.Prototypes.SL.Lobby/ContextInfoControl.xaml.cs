@@ -57,7 +57,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             this.projectDetails.Visibility = Visibility.Collapsed;
             this.itemDescription.Visibility = Visibility.Visible;
             string itemToggleColor = string.IsNullOrEmpty(toggleColor) ? textToggleColor : toggleColor;
-            this.itemCaption.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(itemToggleColor));
+            this.itemCaption.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex(itemToggleColor));
 
             // index must be within SubEntries. There is no bounds check, so an out-of-range index
             // throws here.
@@ -149,7 +149,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             // The fallback color is the same as in Load, so search results and normal loads color
             // captions alike.
             string itemToggleColor = string.IsNullOrEmpty(toggleColor) ? textToggleColor : toggleColor;
-            this.itemCaption.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(itemToggleColor));
+            this.itemCaption.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex(itemToggleColor));
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             // Only a fully opaque arrow takes the highlight, but the status event is raised either
             // way.
             if (_topArrow.Opacity == 1)
-                _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
 
             if (TopArrowChanged != null)
                 TopArrowChanged(true);
@@ -96,7 +96,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         private void botArrow_MouseMove(object sender, MouseEventArgs e)
         {
             if (_botArrow.Opacity == 1)
-                _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
 
             if (BotArrowChanged != null)
                 BotArrowChanged(true);
@@ -104,7 +104,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
         private void topArrow_MouseLeave(object sender, MouseEventArgs e)
         {
-            _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
+            _topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(ToggleColor));
 
             if (TopArrowChanged != null)
                 TopArrowChanged(false);
@@ -112,7 +112,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
         private void botArrow_MouseLeave(object sender, MouseEventArgs e)
         {
-            _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
+            _botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(ToggleColor));
 
             if (BotArrowChanged != null)
                 BotArrowChanged(false);
@@ -125,17 +125,17 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         private void topArrow_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (_topArrow.Opacity == 1)
-                _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
             else
-                _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
+                _topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(ToggleColor));
         }
 
         private void botArrow_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (_botArrow.Opacity == 1)
-                _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
             else
-                _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
+                _botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(ToggleColor));
         }
 
         /// <summary>
@@ -144,9 +144,9 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         public void SetArrowsColor(Path _arrow, string _color, bool MouseDown)
         {
             if (MouseDown)
-                _arrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(_color));
+                _arrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(_color));
             else
-                _arrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(ToggleColor));
+                _arrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex(ToggleColor));
         }
 
         /// <summary>
@@ -155,10 +155,10 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         public void SetColorCodeOnItemChange(bool insideTopArrow, bool insideBotArrow)
         {
             if (insideTopArrow)
-                _topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
 
             if (insideBotArrow)
-                _botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42B0FD"));
+                _botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#42B0FD"));
         }
 
         /// <summary>
@@ -169,14 +169,14 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             if (isChange)
             {
-                topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#797979"));
-                botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#797979"));
+                topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#797979"));
+                botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#797979"));
                 ToggleColor = "#797979";
             }
             else
             {
-                topArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#FFFFFF"));
-                botArrow.Fill = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#FFFFFF"));
+                topArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#FFFFFF"));
+                botArrow.Fill = new SolidColorBrush(ColorHelper.GetColorFromHex("#FFFFFF"));
                 ToggleColor = "#FFFFFF";
             }
         }

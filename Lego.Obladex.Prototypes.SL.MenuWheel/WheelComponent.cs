@@ -16,7 +16,7 @@ using System.Windows.Media.Effects;
 
 namespace Lego.Obladex.Prototypes.SL.MenuWheel
 {
-    public class dummyEncapsulator
+    public class ColorHelper
     {
         /// <summary>
         /// Expects "#RRGGBB"; the first character is skipped and alpha is always 255. Shorter or
@@ -132,7 +132,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 if (this._state == State.Highlight)
                 {
-                    caption.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#42b0fd"));
+                    caption.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex("#42b0fd"));
                 }
                 else
                 {
@@ -140,12 +140,12 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                     // the given colour.
                     if (this.toggleColor != "")
                     {
-                        caption.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(this.toggleColor));
+                        caption.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex(this.toggleColor));
                         caption.Opacity = 0.8;
                     }
                     else
                     {
-                        caption.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#606060"));
+                        caption.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex("#606060"));
                         caption.Opacity = 0.9;
                     }
                 }
@@ -163,7 +163,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 Text = this.entry.Caption,
                 TextWrapping = TextWrapping.Wrap,
-                Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#606060")),
+                Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex("#606060")),
                 Width = 109.0,
                 FontSize = 8.0,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -179,7 +179,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 // A trial parse: input that GetColorFromHex rejects falls back to the default grey
                 // instead of throwing later in UpdateState.
-                dummyEncapsulator.GetColorFromHex(_toggleColor);
+                ColorHelper.GetColorFromHex(_toggleColor);
                 this.toggleColor = _toggleColor;
             }
             catch (Exception)
@@ -235,12 +235,12 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 if (cp != null)
                 {
-                    cp.frame.Stroke = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#4eb0d0"));
+                    cp.frame.Stroke = new SolidColorBrush(ColorHelper.GetColorFromHex("#4eb0d0"));
                     cp.frame.StrokeThickness = 3.0;
                 }
                 else if (pi != null)
                 {
-                    pi.frame.Stroke = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#4eb0d0"));
+                    pi.frame.Stroke = new SolidColorBrush(ColorHelper.GetColorFromHex("#4eb0d0"));
                     pi.frame.StrokeThickness = 3.0;
                     // The lock image follows the selection state for data-logging projects only.
                     if (this.isDatalogging) //SELECTED
@@ -253,12 +253,12 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 if (cp != null)
                 {
-                    cp.frame.Stroke = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#454545"));
+                    cp.frame.Stroke = new SolidColorBrush(ColorHelper.GetColorFromHex("#454545"));
                     cp.frame.StrokeThickness = 1.0;
                 }
                 else if (pi != null)
                 {
-                    pi.frame.Stroke = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#454545"));
+                    pi.frame.Stroke = new SolidColorBrush(ColorHelper.GetColorFromHex("#454545"));
                     pi.frame.StrokeThickness = 1.0;
                     if (this.isDatalogging) //UNSELECTED
                     {
@@ -275,7 +275,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             if (this.Selected && cp != null)
             {
-                    cp.frame.Stroke = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#AAAAAA"));
+                    cp.frame.Stroke = new SolidColorBrush(ColorHelper.GetColorFromHex("#AAAAAA"));
                     cp.frame.StrokeThickness = 3.0;
             }
         }
@@ -363,13 +363,13 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                 {
                     if (_toggleColor != null && _toggleColor != "")
                     {
-                        cp.title.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(_toggleColor));
-                        cp.TextBlock.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex(_toggleColor));
+                        cp.title.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex(_toggleColor));
+                        cp.TextBlock.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex(_toggleColor));
                     }
                     else
                     {
-                        cp.title.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#606060"));
-                        cp.TextBlock.Foreground = new SolidColorBrush(dummyEncapsulator.GetColorFromHex("#606060"));
+                        cp.title.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex("#606060"));
+                        cp.TextBlock.Foreground = new SolidColorBrush(ColorHelper.GetColorFromHex("#606060"));
                     }
                     // The title Run keeps the full trimmed caption; the hover expansion restores
                     // TextBlock.Text from it.

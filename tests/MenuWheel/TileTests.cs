@@ -71,7 +71,7 @@ namespace Tests.MenuWheel
             Assert.Equal("images/lock_cover_normal.png", ((System.Windows.Media.Imaging.BitmapImage)tile.dataloggingLocked.Source).UriSource.OriginalString);
             item.Selected = true;
             item.CurState = MenuItem.State.Normal;
-            Assert.Equal(dummyEncapsulator.GetColorFromHex("#4eb0d0"), ((SolidColorBrush)tile.frame.Stroke).Color);
+            Assert.Equal(ColorHelper.GetColorFromHex("#4eb0d0"), ((SolidColorBrush)tile.frame.Stroke).Color);
             Assert.Equal(3, tile.frame.StrokeThickness);
             Assert.Equal("images/lock_cover_selected.png", ((System.Windows.Media.Imaging.BitmapImage)tile.dataloggingLocked.Source).UriSource.OriginalString);
         }
@@ -92,9 +92,9 @@ namespace Tests.MenuWheel
             var wheel = menu.Wheel;
             wheel.setItems(new List<System.Windows.Controls.Panel> { caption });
             var text = (System.Windows.Controls.TextBlock)caption.Children[0];
-            Assert.Equal(dummyEncapsulator.GetColorFromHex("#FF8800"), ((SolidColorBrush)text.Foreground).Color);
+            Assert.Equal(ColorHelper.GetColorFromHex("#FF8800"), ((SolidColorBrush)text.Foreground).Color);
             Input.Move(caption, new Point(1, 1));
-            Assert.Equal(dummyEncapsulator.GetColorFromHex("#42b0fd"), ((SolidColorBrush)text.Foreground).Color);
+            Assert.Equal(ColorHelper.GetColorFromHex("#42b0fd"), ((SolidColorBrush)text.Foreground).Color);
             Assert.Equal(System.Windows.Input.Cursors.Hand, caption.Cursor);
             caption.Selected = true;
             caption.CurState = MenuItem.State.Normal;
@@ -102,13 +102,13 @@ namespace Tests.MenuWheel
 
             // Arrows light up too, also on a wheel that no one listens to.
             Input.Move(menu._topArrow, new Point(1, 1));
-            Assert.Equal(dummyEncapsulator.GetColorFromHex("#42b0fd"), ((SolidColorBrush)menu._topArrow.Fill).Color);
+            Assert.Equal(ColorHelper.GetColorFromHex("#42b0fd"), ((SolidColorBrush)menu._topArrow.Fill).Color);
             Input.Move(menu._botArrow, new Point(1, 1));
             Input.Leave();
             Assert.Empty(Report.Errors);
 
             var bad = new CaptionItem(WheelsControlTests.Group("Other", 1), "red", false);
-            Assert.Equal(dummyEncapsulator.GetColorFromHex("#606060"), ((SolidColorBrush)((System.Windows.Controls.TextBlock)bad.Children[0]).Foreground).Color);
+            Assert.Equal(ColorHelper.GetColorFromHex("#606060"), ((SolidColorBrush)((System.Windows.Controls.TextBlock)bad.Children[0]).Foreground).Color);
         }
 
         [Fact]
