@@ -701,12 +701,10 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
 					double angle = (double) item.GetValue(AngleProperty);
 
-					double y = Origin.X;
-					// Names are swapped: y holds the horizontal centre and x holds the vertical
-					// position from the sine of the angle.
-					double x = Math.Sin(angle) * radius + Origin.Y;
+					double x = Origin.X;
+					double y = Math.Sin(angle) * radius + Origin.Y;
 
-					Point pos = new Point(y,x);
+					Point pos = new Point(x,y);
 
 					ScaleTransform st = item.RenderTransform as ScaleTransform;
 					if (st!=null) {
