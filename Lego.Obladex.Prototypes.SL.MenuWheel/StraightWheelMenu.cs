@@ -70,9 +70,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 			static double LerpPoint(double fromPoint, double toPoint, double t )
 			{
 				double its = 1-t;
-				double lerpValue =  fromPoint * its + toPoint * t;
-				
-				return lerpValue;
+				return fromPoint * its + toPoint * t;
 			}
 		}
 		
@@ -293,17 +291,14 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                 }
             }
 
-			Size size = base.MeasureOverride(availableSize);
-
-            return size;
+			return base.MeasureOverride(availableSize);
 		}
 
         public double ScalePerspective
         {
             get
             {
-                double val = (double)GetValue(ScalePerspectiveProperty);
-                return val;
+                return (double)GetValue(ScalePerspectiveProperty);
             }
             set {SetValue(ScalePerspectiveProperty, value); }
         }
@@ -326,8 +321,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                double val = (double)GetValue(SizeScaleFactorProperty);
-                return val;
+                return (double)GetValue(SizeScaleFactorProperty);
             }
             set { SetValue(SizeScaleFactorProperty, value); }
         }
@@ -336,8 +330,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                double val = (double)GetValue(SpacingScaleFactorProperty);
-                return val;
+                return (double)GetValue(SpacingScaleFactorProperty);
             }
             set { SetValue(SpacingScaleFactorProperty, value); }
         }
@@ -346,8 +339,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                double val = (double)GetValue(FadingScaleFactorProperty);
-                return val;
+                return (double)GetValue(FadingScaleFactorProperty);
             }
             set { SetValue(FadingScaleFactorProperty, value); }
         }
@@ -380,8 +372,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                string val = (string)GetValue(SizesProperty);
-                return val;
+                return (string)GetValue(SizesProperty);
             }
             set { SetValue(SizesProperty, value); }
         }
@@ -407,8 +398,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                string val = (string)GetValue(SpacesProperty);
-                return val;
+                return (string)GetValue(SpacesProperty);
             }
             set { SetValue(SpacesProperty, value); }
         }
@@ -433,8 +423,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         {
             get
             {
-                string val = (string)GetValue(FadingsProperty);
-                return val;
+                return (string)GetValue(FadingsProperty);
             }
             set { SetValue(FadingsProperty, value); }
         }
@@ -633,7 +622,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                     // curve at that distance.
                     double spacingFact = pb.Eval(Math.Abs(ri.pointer) * spacingScaleFactor) * mic.HitHeight;
 
-                    double ytmp = 0;
+                    double y = 0;
 
                     // Items at or above the centre are placed upward from the previous top edge;
                     // items below hang from the previous bottom edge.
@@ -641,18 +630,16 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                     {
                         // Items above middle are done inverse: from middle stacked upwards
                         if (y_top != null)
-                            ytmp = (double)y_top - (ri.scale * ri.item.HitHeight) - spacingFact;
+                            y = (double)y_top - (ri.scale * ri.item.HitHeight) - spacingFact;
                         else
                             // First item, just initialize
-                            ytmp = Origin.Y - (ri.item.HitHeight * ri.scale) / 2 + ri.pointer * mic.HitHeight;
+                            y = Origin.Y - (ri.item.HitHeight * ri.scale) / 2 + ri.pointer * mic.HitHeight;
                     }
                     else
                     {
                         // Do items below
-                        ytmp = y_bot.Value + spacingFact;
+                        y = y_bot.Value + spacingFact;
                     }
-
-                    double y = ytmp;
 
                     // Items nearer the centre draw on top; each unit of distance lowers the
                     // z-order by 100.
@@ -711,8 +698,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                         // Scale is 1 at angle 0 and falls toward 1/(0.99) as |sin| nears 1 with
                         // sf=1; for sf=0.5 at 90° it is about 1/0.99·... i.e. 1/(0.49+0.5)≈1.01,
                         // so sf controls how much side items shrink.
-                        double scalediv = 1 / ((sf - 0.01) * Math.Abs(Math.Sin(angle)) + (1 - sf));
-                        double sfact = scalediv;
+                        double sfact = 1 / ((sf - 0.01) * Math.Abs(Math.Sin(angle)) + (1 - sf));
                         
 						st.ScaleX = st.ScaleY = sfact;
 
