@@ -565,7 +565,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
                 // Pointer is the signed distance from the centre; for CurIndex 2.3 item 2 gets
                 // -0.3 and item 3 gets 0.7.
-                double pointer = (double)(mi - index);
+                double pointer = mi - index;
 
                 // Build a list with all our items
                 List<RenderItem> ril = new List<RenderItem>();
