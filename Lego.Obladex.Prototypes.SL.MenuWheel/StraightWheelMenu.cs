@@ -520,26 +520,26 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
                 double index = CurIndex;
 
-                Bezier sb = new Bezier();
+                Bezier sizeCurve = new Bezier();
                 foreach (string s in sizeValues)
                 {
-                    sb.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
+                    sizeCurve.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
                 }
 
                 // Spaces and Fadings must also be set whenever Sizes is, and every value must
                 // parse as an invariant-culture number.
                 sizeValues = Spaces.Split(new char[] { ',' });
-                Bezier pb = new Bezier();
+                Bezier spacingCurve = new Bezier();
                 foreach (string s in sizeValues)
                 {
-                    pb.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
+                    spacingCurve.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
                 }
 
                 sizeValues = Fadings.Split(new char[] { ',' });
-                Bezier eb = new Bezier();
+                Bezier fadingCurve = new Bezier();
                 foreach (string s in sizeValues)
                 {
-                    eb.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
+                    fadingCurve.AddPoint(Convert.ToDouble(s, CultureInfo.InvariantCulture));
                 }
 
                 if (Double.IsNaN(Width) || Double.IsNaN(Height))
@@ -575,7 +575,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                 {
                     MenuItem item = (MenuItem)Children[i];
 
-                    double scale = sb.Eval(Math.Abs(pointer) * sizeScaleFactor);
+                    double scale = sizeCurve.Eval(Math.Abs(pointer) * sizeScaleFactor);
 
                     RenderItem ri;
 
@@ -595,7 +595,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                 for (int i = mi + 1; i < Children.Count; i++)
                 {
                     MenuItem item = (MenuItem)Children[i];
-                    double scale = sb.Eval(Math.Abs(pointer) * sizeScaleFactor);
+                    double scale = sizeCurve.Eval(Math.Abs(pointer) * sizeScaleFactor);
 
                     RenderItem ri;
 
@@ -620,7 +620,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
                     // Gaps are multiples of the centre item's HitHeight, taken from the Spaces
                     // curve at that distance.
-                    double spacingFact = pb.Eval(Math.Abs(ri.pointer) * spacingScaleFactor) * mic.HitHeight;
+                    double spacingFact = spacingCurve.Eval(Math.Abs(ri.pointer) * spacingScaleFactor) * mic.HitHeight;
 
                     double y = 0;
 
@@ -648,7 +648,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
                     // position and render scale vary.
                     Rect r = new Rect(Origin.X - ri.item.HitWidth * ri.scale / 2, y, 0, 0);
 
-                    double fadeFact = eb.Eval(Math.Abs(ri.pointer) * fadingScaleFactor);
+                    double fadeFact = fadingCurve.Eval(Math.Abs(ri.pointer) * fadingScaleFactor);
 
                     ri.item.Opacity = fadeFact;
 
