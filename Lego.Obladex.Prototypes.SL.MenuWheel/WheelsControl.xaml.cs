@@ -485,16 +485,16 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             {
                 // Assumes entries in panel 1 are WheelCategory; its group count decides whether
                 // panel 2 can scroll.
-                var categorycount = ((WheelCategory)(item.Entry)).groups.Length;
-                UpdateArrowsVisibility(panel2Control, categorycount);
+                var groupcount = ((WheelCategory)(item.Entry)).groups.Length;
+                UpdateArrowsVisibility(panel2Control, groupcount);
                 UpdateArrowsVisibility(panel3Control, 0);
             }
             if (insidePanel3)
             {
                 if (panel2Control.panel == panelControl.panel)
                 { 
-                    var groupcount = ((WheelGroup)(item.Entry)).projects.Length;
-                    UpdateArrowsVisibility(panel3Control, groupcount);
+                    var projectscount = ((WheelGroup)(item.Entry)).projects.Length;
+                    UpdateArrowsVisibility(panel3Control, projectscount);
                 }
                 if (panel1Control.panel == panelControl.panel)
                 {
