@@ -63,9 +63,9 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             // A positive delta means the wheel moved up, which maps to the previous item like the
             // top arrow.
             if (e.Delta > 0)
-                wheelHandling_WheelItemArrowPrev(this, wheel);
+                OnWheelItemArrowPrev(this, wheel);
             else
-                wheelHandling_WheelItemArrowNext(this, wheel);
+                OnWheelItemArrowNext(this, wheel);
 
             // Marked handled so the wheel does not also scroll a surrounding element.
             e.Handled = true;
@@ -214,15 +214,15 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         private void HandleMouseKeyArrow(UpDownKeys key, int wheel)
         {
             if (key.Equals(UpDownKeys.Arrow_Up))
-                wheelHandling_WheelItemArrowPrev(this, wheel);
+                OnWheelItemArrowPrev(this, wheel);
             else
-                wheelHandling_WheelItemArrowNext(this, wheel);
+                OnWheelItemArrowNext(this, wheel);
         }
         public event WheelItemChosenEvent WheelItemActivated;
         public event WheelArrowEvent WheelItemArrowPrev;
         public event WheelArrowEvent WheelItemArrowNext;
 
-        private void wheelHandling_WheelItemArrowPrev(object sender, int wheel)
+        private void OnWheelItemArrowPrev(object sender, int wheel)
         {
             // Raised without a null check: a subscriber must be attached before any arrow, wheel
             // or click input arrives, or this throws NullReferenceException. The same holds for
@@ -230,7 +230,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             WheelItemArrowPrev(this, wheel);
         }
 
-        private void wheelHandling_WheelItemArrowNext(object sender, int wheel)
+        private void OnWheelItemArrowNext(object sender, int wheel)
         {
             WheelItemArrowNext(this, wheel);
         }
