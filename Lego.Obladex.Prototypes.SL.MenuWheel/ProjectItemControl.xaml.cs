@@ -222,11 +222,11 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
             // The expansion grows from 18 to the measured size of the full text, and the collapse
             // runs the same range backwards.
-            beginAnim.From = 18;
+            beginAnim.From = _textHeight;
             beginAnim.To = textSize;
 
             endAnim.From = textSize;
-            endAnim.To = 18;
+            endAnim.To = _textHeight;
         }
         #endregion
 
