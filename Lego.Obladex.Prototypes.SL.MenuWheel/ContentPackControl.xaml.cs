@@ -221,8 +221,8 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
         private void AnimationBegin(string text)
         {
-            DoubleAnimation fromAnim = (DoubleAnimation)this.AnimTextSizeBegin.Children[0];
-            DoubleAnimation toAnim = (DoubleAnimation)this.AnimTextSizeEnd.Children[0];
+            DoubleAnimation beginAnim = (DoubleAnimation)this.AnimTextSizeBegin.Children[0];
+            DoubleAnimation endAnim = (DoubleAnimation)this.AnimTextSizeEnd.Children[0];
 
             // Measured with the same font, width and weight as this TextBlock, so the grown block
             // fits the wrapped title.
@@ -230,11 +230,11 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
             // 13.4 + 1.6 = 15, the Height set on the TextBlock in XAML, so the animation starts
             // and ends at the layout height.
-            fromAnim.From = _textHeight + 1.6d;
-            fromAnim.To = newHeight;
+            beginAnim.From = _textHeight + 1.6d;
+            beginAnim.To = newHeight;
 
-            toAnim.From = newHeight;
-            toAnim.To = _textHeight + 1.6d;
+            endAnim.From = newHeight;
+            endAnim.To = _textHeight + 1.6d;
         }
         public void SetMode(bool editMode) { }
     }
