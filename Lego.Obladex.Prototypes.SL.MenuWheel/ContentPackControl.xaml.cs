@@ -65,8 +65,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
             // TextManipulation.X3Editor must be assigned before any tile is built, or this line
             // throws a NullReferenceException.
-            NationalInstruments.X3.PluginInterfaces.IX3Editor editor = Common.TextManipulation.X3Editor;
-            TextBlock.FontFamily = new System.Windows.Media.FontFamily(editor.GetFontFamilyStringWithFallbacks("Verdana"));
+            TextBlock.FontFamily = new System.Windows.Media.FontFamily(Common.TextManipulation.X3Editor.GetFontFamilyStringWithFallbacks("Verdana"));
             
             // Unloading stops the timer, so ticks do not keep arriving after the control is gone.
             TextBlock.Unloaded += new RoutedEventHandler(TextBlock_Unloaded);

@@ -52,8 +52,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
         public ProjectItemControl()
         {
             this.InitializeComponent();
-            IX3Editor x3Editor = Common.TextManipulation.X3Editor;
-            TextBlock.FontFamily = new System.Windows.Media.FontFamily(x3Editor.GetFontFamilyStringWithFallbacks("Verdana"));
+            TextBlock.FontFamily = new System.Windows.Media.FontFamily(Common.TextManipulation.X3Editor.GetFontFamilyStringWithFallbacks("Verdana"));
             TextBlock.Unloaded += new RoutedEventHandler(TextBlock_Unloaded);
             TextBlock.MouseEnter += new MouseEventHandler(TextBlock_MouseEnter);
             TextBlock.MouseLeave += new MouseEventHandler(TextBlock_MouseLeave);

@@ -282,8 +282,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
 
         private BitmapImage CreateDefaultImage(string imgPath)
         {
-            BitmapImage defaultImageResult = new BitmapImage(new Uri("/Lego.Obladex.Prototypes.SL.Lobby;component/"+imgPath, UriKind.Relative));
-            return defaultImageResult;
+            return new BitmapImage(new Uri("/Lego.Obladex.Prototypes.SL.Lobby;component/"+imgPath, UriKind.Relative));
         }
 
         private BitmapImage CreateImage(string imgPath)
@@ -347,8 +346,7 @@ namespace Lego.Obladex.Prototypes.SL.MenuWheel
             this.entry = _entry;
             this.isDatalogging = isDataLogging;
             effect = new DropShadowEffect() { ShadowDepth = 5, BlurRadius = 5, Opacity = 0.355};
-            string imgPath = this.entry.ImagePath;
-            BitmapImage img = CreateImage(imgPath);
+            BitmapImage img = CreateImage(this.entry.ImagePath);
             if (contentPack)
             {
                 cp = new ContentPackControl()
