@@ -50,10 +50,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         private string GetVideoSrc(XElement el, PackToLoad p)
         {
             string result = null;
-            XElement isVideo = el.Element("video");
-            if (isVideo != null)
+            XElement video = el.Element("video");
+            if (video != null)
             {
-                result = p.folderPath + "/" + isVideo.Value;
+                result = p.folderPath + "/" + video.Value;
             }
             return result;
         }
@@ -63,10 +63,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         private string GetVideoImage(XElement el, PackToLoad p)
         {
             string result = null;
-            XElement isVideo = el.Element("video");
-            if (isVideo != null)
+            XElement video = el.Element("video");
+            if (video != null)
             {
-                var img = isVideo.Element("img");
+                var img = video.Element("img");
                 if(img != null)
                     result = p.folderPath + "/" + (string)img.Attribute("src");
  
@@ -93,14 +93,14 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// Returns null, not an empty array, when there is no element or no attachments element;
         /// each attachment needs src, desc and index attributes or Value throws.
         /// </summary>
-        private WheelAttachment[] gatherAttachments(XElement attachment, PackToLoad pack)
+        private WheelAttachment[] gatherAttachments(XElement el, PackToLoad pack)
         {
-            if (attachment == null || attachment.Element("attachments") == null)
+            if (el == null || el.Element("attachments") == null)
                 return null;
 
             IEnumerable<WheelAttachment> result =
 
-                from projectAttachment in attachment.Element("attachments").Elements("attachment")
+                from projectAttachment in el.Element("attachments").Elements("attachment")
                 select new WheelAttachment(
                     pack.folderPath + Path.DirectorySeparatorChar,
                     projectAttachment.Attribute("src").Value,
@@ -156,7 +156,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
 
 
-        private WheelProject[] gatherProjects(XElement category, PackToLoad pack,bool isVerSionChange,bool isDatalogging)
+        private WheelProject[] gatherProjects(XElement category, PackToLoad pack,bool isVersionChange,bool isDatalogging)
         {
             IX3Editor editor = X3EditorWrapper.GetInstance();
             // A missing editor yields null rather than an empty array, so WheelGroup receives null
@@ -187,11 +187,11 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 String tags = getTags(projectEl);
                 if (!isMLSFullVersion(tags))
                     continue;
-                var x3ZContnt = new X3ZContentExtractor(editor, filePath, ExtractProject.TemplateProject,isVerSionChange);
+                var extractor = new X3ZContentExtractor(editor, filePath, ExtractProject.TemplateProject,isVersionChange);
                 projectList.Add(new WheelProject(
-                    x3ZContnt.ThumbnailPath,
-                    x3ZContnt.Title,
-                    gatherSubEntriesFromProjectFile(projectEl, pack, x3ZContnt),
+                    extractor.ThumbnailPath,
+                    extractor.Title,
+                    gatherSubEntriesFromProjectFile(projectEl, pack, extractor),
                     gatherAttachments(projectEl, pack),
                     filePath,
                     getTags(projectEl),
@@ -476,8 +476,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             List<PackToLoad> ContentPacksFromDisk = new List<PackToLoad>();
             if (Directory.Exists(_basepath))
             {
-                string regex = "*";
-                var directories = Directory.EnumerateDirectories(_basepath, regex);
+                string searchPattern = "*";
+                var directories = Directory.EnumerateDirectories(_basepath, searchPattern);
 
                 // Enumerate package folder
                 foreach (var directory in directories)
@@ -517,15 +517,15 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             string ContentPackpath = _basepath + Path.DirectorySeparatorChar + "ContentPacks" + Path.DirectorySeparatorChar + "Education";
 
-            string regex = "*"; //* is a wildcard for matching all folders within basepath
+            string searchPattern = "*"; //* is a wildcard for matching all folders within basepath
 
             IX3Editor editor = X3EditorWrapper.GetInstance();
 
             if (Directory.Exists(ContentPackpath))
             {
-                var directorys = Directory.EnumerateDirectories(ContentPackpath, regex);
+                var languageDirectories = Directory.EnumerateDirectories(ContentPackpath, searchPattern);
 
-                foreach (var directory in directorys)
+                foreach (var directory in languageDirectories)
                 {
                     DirectoryInfo di = new DirectoryInfo(directory);
                     String temp = di.Name;
@@ -537,7 +537,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
                     if (Directory.Exists(directory))
                     {
-                        var directories = Directory.EnumerateDirectories(directory, regex);
+                        var directories = Directory.EnumerateDirectories(directory, searchPattern);
                         foreach (var dir in directories)
                         {
                             var pack = LoadContentPacksFromDisk(dir);
