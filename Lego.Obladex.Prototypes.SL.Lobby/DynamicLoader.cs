@@ -300,7 +300,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
 
             string xmlPath = p.folderPath + Path.DirectorySeparatorChar + p.src;
-            IX3Editor editor = X3EditorWrapper.GetInstance();
 
             string xmlData = null;
             if (File.Exists(xmlPath))
@@ -528,9 +527,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 foreach (var directory in languageDirectories)
                 {
                     DirectoryInfo di = new DirectoryInfo(directory);
-                    String temp = di.Name;
 
-                    if (editor != null && temp == editor.LanguageString)
+                    if (editor != null && di.Name == editor.LanguageString)
                     {
                         LoadLobbyXML(directory, fileName);//Load Localized or UnLocalized Desciption from xml files
                     }
@@ -597,10 +595,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     localizedData.Add(data.Name.LocalName, data.Value);
                 }
                 LocalizedContentProvider.Load(localizedData);
-                string host = Application.Current.Host.Source.AbsoluteUri.ToString();
-                string rel = Application.Current.Host.Source.AbsolutePath.ToString();
-
-                string root = host.Substring(0, host.Length - rel.Length);
                 
                 // Each listed pack gets its own WebClient, kept on the pack so the download stays
                 // referenced.
