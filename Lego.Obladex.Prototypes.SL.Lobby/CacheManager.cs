@@ -84,12 +84,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             {
                 //this method is good for really large files, but  nonexistant file exceptions
                 //let us hide in here for the config data in case the user deletes it from under us.
-                foreach (var a in File.ReadLines(lutPath))
+                foreach (var line in File.ReadLines(lutPath))
                 {
                     // Each line splits at commas into key and value, so neither may contain a
                     // comma. A line with no comma throws here. A repeated key keeps its last
                     // value.
-                    string[] keyValue = a.Split(',');
+                    string[] keyValue = line.Split(',');
                     LookUp[keyValue[0]] = keyValue[1];
                 }
             }
@@ -131,13 +131,13 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
             //the lut file is in the format of 
             //originalPackVersionPath,currentProjectExtractLocation\n
-            const string delimeters = ",";
+            const string delimiter = ",";
             StringBuilder sb = new StringBuilder();
             Dictionary<string, string> currentLUT = isPackLUT ? PackVersionLUT : TempLUT;
             foreach (string key in currentLUT.Keys)
             {
                 {
-                    sb.AppendLine(key + delimeters + currentLUT[key]);
+                    sb.AppendLine(key + delimiter + currentLUT[key]);
                 }
             }
             File.WriteAllText(pathtoLUTFile, sb.ToString());
@@ -171,36 +171,36 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// <param name="isPackLUT">true to ignore empty project path</param>
         private void UpdateLUT(Dictionary<string, string> updatedLUT, string[] presentTempkeys, string emptyProjectPath, bool isPackLUT)
         {
-            // When blnIsDeleted is true the entry is kept, not removed. If presentTempkeys is
+            // When isPresent is true the entry is kept, not removed. If presentTempkeys is
             // empty the inner loop never runs, the flag stays false, and the table is cleared.
-            bool blnIsDeleted = false;
+            bool isPresent = false;
             Dictionary<string, string> tempLUT = new Dictionary<string, string>();
             try
             {
-                foreach (string currdLUTkeys in updatedLUT.Keys)
+                foreach (string lutKey in updatedLUT.Keys)
                 {
-                    foreach (string tempKeys in presentTempkeys)
+                    foreach (string presentKey in presentTempkeys)
                     {
                         // Pack keys must contain "<present key><separator>pack.xml". For example,
                         // present key "C:\T\P1" keeps the key "C:\T\P1\pack.xml". TempLUT keys
                         // only need to contain the present key.
-                        string tempForChecking = isPackLUT ? tempKeys + seperator + "pack.xml" : tempKeys;
-                        if (currdLUTkeys.Contains(tempForChecking))
+                        string tempForChecking = isPackLUT ? presentKey + seperator + "pack.xml" : presentKey;
+                        if (lutKey.Contains(tempForChecking))
                         {
-                            blnIsDeleted = true;
+                            isPresent = true;
                             break;
                         }
-                        else if (currdLUTkeys.Contains(emptyProjectPath) && !isPackLUT)
+                        else if (lutKey.Contains(emptyProjectPath) && !isPackLUT)
                         {
                             //this is added in this mode for the empty project
-                            blnIsDeleted = true;
+                            isPresent = true;
                             break;
                         }
                         else
-                            blnIsDeleted = false;
+                            isPresent = false;
                     }
-                    if (blnIsDeleted)
-                        tempLUT[currdLUTkeys] = updatedLUT[currdLUTkeys];
+                    if (isPresent)
+                        tempLUT[lutKey] = updatedLUT[lutKey];
                 }
 
                 //we check whether the present or not and update it accordingly
@@ -273,10 +273,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 //check if file exists and read all files to be deleted
                 if (File.Exists(tempfileStoredLUT))
                 {
-                    foreach (var buffer in File.ReadLines(tempfileStoredLUT))
+                    foreach (var file in File.ReadLines(tempfileStoredLUT))
                     {
-                        if (File.Exists(buffer))
-                            File.Delete(buffer);
+                        if (File.Exists(file))
+                            File.Delete(file);
                     }
                     File.Delete(tempfileStoredLUT);
                 }
