@@ -208,15 +208,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 {
                     // The kept entries replace the field with a new dictionary object, so callers
                     // holding the old dictionary keep seeing the unpruned contents.
-                    updatedLUT = null;
                     if (isPackLUT)
                     {
-                        PackVersionLUT = null;
                         PackVersionLUT = tempLUT;
                     }
                     else
                     {
-                        TempLUT = null;
                         TempLUT = tempLUT;
                     }
                 }
