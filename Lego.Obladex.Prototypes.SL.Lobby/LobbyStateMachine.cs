@@ -173,7 +173,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
 
 
-            Dictionary<string, Storyboard> sstoryboards = new Dictionary<string, Storyboard>();
+            Dictionary<string, Storyboard> searchStoryboards = new Dictionary<string, Storyboard>();
 
             foreach (DictionaryEntry kvp in SearchWheelResources)
             {
@@ -184,23 +184,23 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
                     if (name == "fadeInPanel" )
                     {
-                        sstoryboards["showPanel1"] = storyboard;
+                        searchStoryboards["showPanel1"] = storyboard;
 
                     }
                     if (name == "fadeOutPanel" )
                     {
-                        sstoryboards["hidePanel1"] = storyboard;
+                        searchStoryboards["hidePanel1"] = storyboard;
                     }              
                     if (name == "AngleAnim" )
                     {
-                        sstoryboards["turnPanel1"] = storyboard;
+                        searchStoryboards["turnPanel1"] = storyboard;
                     }
             
                 }
             }
 
 
-            _searchstate = new LobbyWheelControlState(SearchWheel, sstoryboards);
+            _searchstate = new LobbyWheelControlState(SearchWheel, searchStoryboards);
             _searchstate.WheelItemChanged += new LobbyWheelControlState.WheelItemChangedEvent(_state_WheelItemChanged);
             _searchstate.WheelItemActivated += new LobbyWheelControlState.WheelItemActivatedEvent(_state_WheelItemActivated);
                 

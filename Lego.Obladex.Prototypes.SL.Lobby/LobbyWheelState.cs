@@ -206,14 +206,14 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
         private void DeselectCaptionItem()
         {
-            int ichildCheck = link.Children.Count;
+            int childIndex = link.Children.Count;
 
             // Every child is cleared, so only the item chosen afterwards stays selected.
-            while (ichildCheck > 0)
+            while (childIndex > 0)
             {
-                ichildCheck--;
+                childIndex--;
 
-                MenuItem currentButton = link.Children[ichildCheck] as MenuItem;
+                MenuItem currentButton = link.Children[childIndex] as MenuItem;
                 currentButton.Selected = false;
                 currentButton.CurState = MenuItem.State.Normal;
             }

@@ -267,11 +267,11 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 else
                 {
                     //extracting filename for lookup from packed project path.
-                    string key1 = Path.GetFileName(zippedFile.Name).Split('.')[0];
+                    string projectName = Path.GetFileName(zippedFile.Name).Split('.')[0];
                     // For packed projects the title is the archive file name up to its first dot,
                     // for example "Robot.v2.zip" gives "Robot". The title entry's own contents are
                     // ignored.
-                    extractStream = new MemoryStream(Encoding.UTF8.GetBytes(key1));
+                    extractStream = new MemoryStream(Encoding.UTF8.GetBytes(projectName));
                 }
             }
             else
