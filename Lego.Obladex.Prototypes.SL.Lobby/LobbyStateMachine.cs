@@ -260,7 +260,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             _menustate.UpdateItems(0, entries, false);
 
-            var instance = X3EditorWrapper.GetInstance();
 
             _menustate.UpdateWheelIndex(0, 0);
            

@@ -244,8 +244,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 WheelStates[2].UpdateVisibility(true);
 
             }
-            MenuItem Item = WheelStates[1].GetItem();
-            (Item.Entry as WheelGroup).projects = projects;
+            (WheelStates[1].GetItem().Entry as WheelGroup).projects = projects;
 
 			WheelItemChanged.Invoke(1, WheelStates[1].GetItem());
         }

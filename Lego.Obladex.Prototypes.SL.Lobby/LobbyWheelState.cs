@@ -337,27 +337,24 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             if (entry is WheelCategory)
             {
                 var cat = (WheelCategory)entry;
-                foreach (var item in ((WheelCategory)entry).groups)
+                foreach (var item in cat.groups)
                 {
 
-                    var group = (WheelGroup)item;
-                    UpdateItemsItems.Add(new CaptionItem(item, cat.ToggleColor, group.isDatalogging));
+                    UpdateItemsItems.Add(new CaptionItem(item, cat.ToggleColor, item.isDatalogging));
                 }
             }
             else if (entry is WheelGroup)
             {
                 foreach (var item in ((WheelGroup)entry).projects)
                 {
-                    var proj=(WheelProject)item;
-                    UpdateItemsItems.Add(new ImageItem(item, false, string.Empty,proj.isDatalogging));
+                    UpdateItemsItems.Add(new ImageItem(item, false, string.Empty,item.isDatalogging));
                 }
             }
             else if (entry is WheelProject[])
             {
                 foreach (var item in (WheelProject[])entry)
                 {
-                    var proj = (WheelProject)item;
-                    UpdateItemsItems.Add(new ImageItem(item, false, string.Empty, proj.isDatalogging));
+                    UpdateItemsItems.Add(new ImageItem(item, false, string.Empty, item.isDatalogging));
                 }
             }
             else
