@@ -82,10 +82,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     }
                     else
                     {
-                        WheelGroup wG = item.Entry as WheelGroup;
+                        WheelGroup group = item.Entry as WheelGroup;
                         // A group with no projects gets the shifted layout. Groups with projects
                         // keep the zero margins set above.
-                        if (wG.projects.Length <= 0)
+                        if (group.projects.Length <= 0)
                             contextPanel.Margin = new Thickness(-262, 0, 0, 0);
                     }
                     break;
@@ -105,7 +105,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
             // The separator and arrows follow each category's toggle colour, also when the
             // background stays.
-            updateSeperator(wheelCategory.ToggleColor);
+            updateSeparator(wheelCategory.ToggleColor);
             UpdateArrowsColor(wheelCategory.ToggleColor);
 
             // backgroundPath is the path of the picture shown last (an image read from a stream
@@ -143,11 +143,11 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         }
 
         //Update seperator change color when mouse hover object on lobby general and search general wheel
-        private void updateSeperator(string hasColor)
+        private void updateSeparator(string toggleColor)
         {
             // Any non-empty toggle colour selects the coloured separator. A null or empty one
             // selects the plain separator.
-            var hasOption = string.IsNullOrEmpty(hasColor) ? 0 : 1;
+            var hasOption = string.IsNullOrEmpty(toggleColor) ? 0 : 1;
           
             wheelsCtl.updateSeparatorImage(hasOption == 1);
 
@@ -273,7 +273,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             wheelsCtl.WheelItemActivated += wheelsCtl_WheelItemActivated;
             this.LayoutRoot.SizeChanged += new SizeChangedEventHandler(LayoutRoot_SizeChanged);
             searchoptions.WheelItemChosen += searchoptions_WheelItemChange;
-            searchoptions.WheelItemActivated += wheelsCtl_WheelItemSelected;
+            searchoptions.WheelItemActivated += searchoptions_WheelItemActivated;
             contextPanel.open.Click += open_Click;
             searchoptions.contextPanel.open.Click += open_Click;
             searchoptions.SearchContextLoaded += searchoptions_SearchContextLoaded;
@@ -374,7 +374,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             cache.ClearPreviousRecentFiles();
         }
-        void wheelsCtl_WheelItemSelected(object from, int Wheel, MenuItem item, int index)
+        void searchoptions_WheelItemActivated(object from, int Wheel, MenuItem item, int index)
         {
             // A repeated selection while an open is already pending, or a selection of an
             // unselected item, is ignored.
@@ -504,21 +504,21 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             if (editor != null)
             {
-                var chk = false;
-                var g = (WheelProject)item.Entry;
-                if (g != null)
-                    chk = g.isDatalogging;
+                var isDatalogging = false;
+                var project = (WheelProject)item.Entry;
+                if (project != null)
+                    isDatalogging = project.isDatalogging;
 
-                if (((item.Entry as WheelProject) != null) && ((item.Selected == true) && (chk== false)))
+                if (((item.Entry as WheelProject) != null) && ((item.Selected == true) && (isDatalogging== false)))
                 {
-                    if (g.isDatalogging)
+                    if (project.isDatalogging)
                         return;
 
-                    if (g.Contains(cmpCaptionProgramming))
+                    if (project.Contains(cmpCaptionProgramming))
                     {
                         editor.CreateNewProgrammingProject();
                     }
-                    else if (g.Contains(cmpCaptionExperiment))
+                    else if (project.Contains(cmpCaptionExperiment))
                     {
                         editor.CreateNewDataloggingProject();
                     }
@@ -634,7 +634,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         }
 
         private MenuItem chosenItem;
-        bool flag = false;
+        bool contextUpdatePending = false;
         private string ToggleColor
         {
             get;
@@ -650,7 +650,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 // Each new selection restarts the 650 ms delay. Fast scrolling therefore hides the
                 // panel and only refreshes it once the wheel rests on an item.
                 timer.Stop();
-                flag = true;
+                contextUpdatePending = true;
                 contextPanel.Opacity = 0;
                 // curIndex and count are stored so that timer_Tick, DisableTimer and
                 // wheelsCtl_WheelItemChosen can tell whether the item is the first or last on the
@@ -681,10 +681,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         void timer_Tick(object sender, EventArgs e)
         {
             // The context panel is refreshed only when the selection settled without an
-            // interrupting arrow key (flag still true), or when the item is the first or last on
-            // its wheel. At the ends, DisableTimer leaves flag and the timer alone, so an arrow
+            // interrupting arrow key (contextUpdatePending still true), or when the item is the first or last on
+            // its wheel. At the ends, DisableTimer leaves contextUpdatePending and the timer alone, so an arrow
             // key there still updates the panel.
-            if (flag || curIndex == 0 || curIndex == count - 1)
+            if (contextUpdatePending || curIndex == 0 || curIndex == count - 1)
             {
                 try
                 {
@@ -733,7 +733,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             state.ArrowPrevItem(wheel);
         }
 
-        void GetFontSize(Control control)
+        void SetFontSize(Control control)
         {
             if ((control == null) || (control.ActualHeight <= 0))
                 return;
@@ -846,7 +846,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 if (((e.Key == Key.Up) && (curIndex != 0)) ||
                     ((e.Key == Key.Down) && (curIndex != count - 1)))
                 {
-                    flag = false;
+                    contextUpdatePending = false;
                     timer.Stop();
                     contextPanel.Visibility = System.Windows.Visibility.Collapsed;
                 }
