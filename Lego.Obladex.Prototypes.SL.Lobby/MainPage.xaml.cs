@@ -124,7 +124,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             // Begin so the fade runs in the right direction.
             if (bgimage1.Opacity > 0)
             {
-                bgimage2.Source = (ImageSource)Utilities.CreateImage(newBackgroundPath);
+                bgimage2.Source = Utilities.CreateImage(newBackgroundPath);
                 cross1.From = 1;
                 cross1.To = 0;
                 cross2.From = 0;
@@ -132,7 +132,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             }
             else
             {
-                bgimage1.Source = (ImageSource)Utilities.CreateImage(newBackgroundPath);
+                bgimage1.Source = Utilities.CreateImage(newBackgroundPath);
                 cross1.From = 0;
                 cross1.To = 1;
                 cross2.From = 1;
@@ -147,9 +147,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             // Any non-empty toggle colour selects the coloured separator. A null or empty one
             // selects the plain separator.
-            var hasOption = string.IsNullOrEmpty(toggleColor) ? 0 : 1;
-          
-            wheelsCtl.updateSeparatorImage(hasOption == 1);
+            wheelsCtl.updateSeparatorImage(!string.IsNullOrEmpty(toggleColor));
 
         }
 
@@ -388,7 +386,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 dataloggingCurtain.PulseTextAnimation();
             else
             {
-                itemToActivate = (MenuItem)item;
+                itemToActivate = item;
                 ShowWaitCursor(item);
 
                 // While the search panel's timer is still running, the open is not started here.
@@ -573,7 +571,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 {
                     return;
                 }
-                itemToActivate = (MenuItem)item;
+                itemToActivate = item;
 
                 var entry = item.Entry as WheelEntry;
                 // The Open entry shows the open dialog at once, with no wait cursor and no 700 ms
@@ -672,7 +670,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 wheelsCtl.updateCounts(wheel, item);
                 contextpanelresize(wheel, item);
                 wheelsCtl.UpdateArrows(wheelsCtl.GetWheelControl(wheel), item);
-                wheelsCtl.UpdateMiddleArrowImage((wheel == 1) ? true : false);
+                wheelsCtl.UpdateMiddleArrowImage(wheel == 1);
             }
         }
 
@@ -762,8 +760,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             dataloggingCurtain.Init(editor);
             RectangleGeometry copyRect = new RectangleGeometry();
             // The curtain is clipped to a 331 by 43 pixel strip at its top left.
-            Rect copyRectSize = new Rect(0, 0, 331, 43);
-            copyRect.Rect = copyRectSize;
+            copyRect.Rect = new Rect(0, 0, 331, 43);
             dataloggingCurtain.Clip = copyRect;
         }
 
