@@ -307,7 +307,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         public void LoadVideo(string videoPath, string videoImagePath)
         {
             byte[] data = null;
-            byte[] bitMapY = null;
+            byte[] overlayImage = null;
 
             // Reading local files needs the app to run out of browser. In the browser, or for a
             // missing video file, it returns early, leaving the source Load already cleared.
@@ -321,7 +321,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     if (File.Exists(videoImagePath))
                     {
                         videoImagePath = videoImagePath.Replace('/', Path.DirectorySeparatorChar);
-                        bitMapY = File.ReadAllBytes(videoImagePath);
+                        overlayImage = File.ReadAllBytes(videoImagePath);
                     }
                 }
                 else
@@ -337,9 +337,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             MemoryStream strem = new MemoryStream(data);
             this.itemVideo.SetVideoSource(strem);
 
-            if (bitMapY != null)
+            if (overlayImage != null)
             {
-                this.itemVideo.SetImageOverlay(bitMapY);
+                this.itemVideo.SetImageOverlay(overlayImage);
             }
         }
 

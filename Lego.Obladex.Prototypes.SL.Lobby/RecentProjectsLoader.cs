@@ -22,8 +22,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// delegate is used to return the project item 
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="cps"></param>
-        public delegate void ProjectsLoaded(object sender, WheelProject[] cps);
+        /// <param name="projects"></param>
+        public delegate void ProjectsLoaded(object sender, WheelProject[] projects);
 
         /// <summary>
         /// event is used to deligate the projects

@@ -68,12 +68,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// </summary>
         /// <param name="_cpname"></param>
         /// <param name="_selected"></param>
-        /// <param name="_serachitems"></param>
-        public ContentPackItem(string _cpname, bool _selected, List<SearchCheckBoxItem> _serachitems)
+        /// <param name="_searchitems"></param>
+        public ContentPackItem(string _cpname, bool _selected, List<SearchCheckBoxItem> _searchitems)
         {
             ContentPack = _cpname;
             Selected = _selected;
-            searchItems = _serachitems;
+            searchItems = _searchitems;
         }
 
         /// <summary>

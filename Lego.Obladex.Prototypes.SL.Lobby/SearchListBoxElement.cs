@@ -59,17 +59,17 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
         }
 
-        private string checkoxname;
+        private string checkboxname;
 
 
         public string CheckBoxName
         {
-            get { return checkoxname; }
+            get { return checkboxname; }
             set
             {
-                if (value != checkoxname)
+                if (value != checkboxname)
                 {
-                    checkoxname = value;
+                    checkboxname = value;
                     onPropertyChanged(this, "CheckBoxName");
                 }
             }
