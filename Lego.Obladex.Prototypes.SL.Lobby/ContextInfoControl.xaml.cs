@@ -287,7 +287,6 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     string file = string.Empty;
                     if (null != editor)
                     {
-                        string projectPath = editor.ResourcesRoot;
                         file = attachment.ImagePath;
                     }
 
@@ -334,8 +333,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 return;
             }
 
-            MemoryStream strem = new MemoryStream(data);
-            this.itemVideo.SetVideoSource(strem);
+            this.itemVideo.SetVideoSource(new MemoryStream(data));
 
             if (overlayImage != null)
             {
