@@ -520,17 +520,17 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             get;
             set;
         }
-        private void loadSearch(List<WheelCategory> category)
+        private void loadSearch(List<WheelCategory> categories)
         {
-            if (category == null || category.Count() <= 0)
+            if (categories == null || categories.Count() <= 0)
                 return;
             string cptag = null;
-            foreach (WheelCategory wheelProject in category)
+            foreach (WheelCategory wheelCategory in categories)
             {
-                if (wheelProject.groups != null && wheelProject.groups.Count() > 0)
+                if (wheelCategory.groups != null && wheelCategory.groups.Count() > 0)
                 {
                     string ContentPack = null;
-                    List<string> tags = wheelProject.GetTags();
+                    List<string> tags = wheelCategory.GetTags();
                     if (tags != null)
                     {
                         foreach (string item in tags)
@@ -550,15 +550,15 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                         if (ContentPack == null)
                             continue;
 
-                        List<WheelGroup> category_lessons = wheelProject.groups.ToList();
+                        List<WheelGroup> category_lessons = wheelCategory.groups.ToList();
                         foreach (WheelGroup group in category_lessons)
                         {
-                            if (@group.projects != null && @group.projects.Count() > 0)
+                            if (group.projects != null && group.projects.Count() > 0)
                             {
                                 List<WheelProject> WheelItemProjects = group.projects.ToList();
                                 List<CategoryType> categoriesType = new List<CategoryType>();
                                 List<string> wheelitemtags = new List<string>();
-                                List<string> suniquelist = new List<string>();
+                                List<string> projectSearchTags = new List<string>();
                                 foreach (var item in WheelItemProjects)
                                 {
                                     List<string> uniqueTaglist = null;
@@ -601,7 +601,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                                     }
 
                                                     CreateUniqueSearchTagList(uniquevalue, ContentPack, isBuildingItems);
-                                                    suniquelist.Add(uniquevalue);
+                                                    projectSearchTags.Add(uniquevalue);
                                                     string tagMainType = uniquevalue.Split('_')[0];
                                                     // Category key is "PREFIX_Name". Tags need at least
                                                     // two '_'-separated parts, and the checkbox label
@@ -642,7 +642,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
                                             List<string> categoryItems = new List<string>();
                                             string tagvalue = tag.Split('_')[0];
-                                            foreach (string itemvalue in suniquelist)
+                                            foreach (string itemvalue in projectSearchTags)
                                             {
                                                 string itemTag = itemvalue.Split('_')[0];
                                                 if (tagvalue.Equals(itemTag))
@@ -657,7 +657,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                                             SearchItemsMasterList.Add(new SearchItem(item, cptag, categoriesType));
                                         // These lists are cleared per project so each SearchItem
                                         // only gets its own categories.
-                                        suniquelist.Clear();
+                                        projectSearchTags.Clear();
                                         wheelitemtags.Clear();
                                     }
                                 }
@@ -713,9 +713,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     List<SearchCheckBoxItem> uniqueItemList = new List<SearchCheckBoxItem>();
                     foreach (var searchItem in items)
                     {
-                        // CheckForExists returns true when the item is absent, despite its name.
+                        // IsAbsentFrom returns true when the item is absent.
                         // Present items are reused and absent ones are added fresh.
-                        if (!CheckForExists(searchItem, item.searchItems))
+                        if (!IsAbsentFrom(searchItem, item.searchItems))
                             uniqueItemList.Add(item.searchItems.Where(existitem => existitem.ContentPack.Equals(searchItem.ContentPack) && existitem.SearchKey.Equals(searchItem.SearchKey)).First());
                         else
                         {
@@ -736,12 +736,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             SearchCheckBoxItem item = new SearchCheckBoxItem(Searchtag, false, Cpname);
             if (isBuildingItems)
             {
-                if (CheckForExists(item, SearchUniqueItemForBI))
+                if (IsAbsentFrom(item, SearchUniqueItemForBI))
                     SearchUniqueItemForBI.Add(new SearchCheckBoxItem(Searchtag, false, Cpname));
             }
             else
             {
-                if (CheckForExists(item, SearchUniqueItemForTutorials))
+                if (IsAbsentFrom(item, SearchUniqueItemForTutorials))
                     SearchUniqueItemForTutorials.Add(new SearchCheckBoxItem(Searchtag, false, Cpname));
             }
         }
@@ -749,9 +749,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         /// <summary>
         /// Returns true when no matching key+pack is in the list, meaning "safe to add".
         /// </summary>
-        private bool CheckForExists(SearchCheckBoxItem _item, List<SearchCheckBoxItem> uniqusearchlist)
+        private bool IsAbsentFrom(SearchCheckBoxItem _item, List<SearchCheckBoxItem> uniqueSearchList)
         {
-            int counts = uniqusearchlist.Where(items => items.SearchKey.Equals(_item.SearchKey) && items.ContentPack.Equals(_item.ContentPack)).Count();
+            int counts = uniqueSearchList.Where(items => items.SearchKey.Equals(_item.SearchKey) && items.ContentPack.Equals(_item.ContentPack)).Count();
             if (counts > 0)
                 return false;
             return true;
@@ -963,7 +963,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             return new List<string>();
         }
 
-        private int GetSearchItemCount(SearchCheckBoxItem categoryItem, List<string> contenPacks)
+        private int GetSearchItemCount(SearchCheckBoxItem categoryItem, List<string> contentPackList)
         {
             int itemcount = 0;
             if (isAnyCategorySubItemsSelected())
@@ -979,9 +979,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             }
 
             List<SearchCheckBoxItem> searchItems = Bistatus == BuildingInstructionsStatus.Show ? BISearchItems : TutorialSearchItems;
-            if (contenPacks.Count > 0)
+            if (contentPackList.Count > 0)
             {
-                foreach (string cpname in contenPacks)
+                foreach (string cpname in contentPackList)
                 {
                     var count = searchItems.Where(items => items.ContentPack.Equals(cpname) && items.SearchKey.Equals(categoryItem.SearchKey)).Count();
                     itemcount = itemcount + count;
@@ -1098,7 +1098,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             CheckBox chk = sender as CheckBox;
             string tagname = ((object)chk.Tag).ToString();
-            bool ischeked = (bool)chk.IsChecked;
+            bool isChecked = (bool)chk.IsChecked;
 
             // Unchecking a pack clears its tags. Checking a pack copies the checked state of
             // matching tags from other packs. Packs left unselected are also cleared.
@@ -1108,12 +1108,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 {
                     if (item.ContentPack.Equals(tagname))
                     {
-                        item.Selected = ischeked;
-                        if (!ischeked)
+                        item.Selected = isChecked;
+                        if (!isChecked)
                         {
-                            foreach (SearchCheckBoxItem circularitem in item.searchItems)
+                            foreach (SearchCheckBoxItem searchItem in item.searchItems)
                             {
-                                circularitem.Selected = ischeked;
+                                searchItem.Selected = isChecked;
                             }
                         }
                         else
@@ -1125,9 +1125,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     {
                         if (!item.Selected)
                         {
-                            foreach (SearchCheckBoxItem circularitem in item.searchItems)
+                            foreach (SearchCheckBoxItem searchItem in item.searchItems)
                             {
-                                circularitem.Selected = item.Selected;
+                                searchItem.Selected = item.Selected;
                             }
                         }
                     }
@@ -1141,10 +1141,10 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                     // selected packs.
                     if (!isAnyContentPackSelected() || item.Selected)
                     {
-                        foreach (SearchCheckBoxItem circularitem in item.searchItems)
+                        foreach (SearchCheckBoxItem searchItem in item.searchItems)
                         {
-                            if (circularitem.SearchKey.Equals(tagname))
-                                circularitem.Selected = ischeked;
+                            if (searchItem.SearchKey.Equals(tagname))
+                                searchItem.Selected = isChecked;
                         }
                     }
                 }
@@ -1211,17 +1211,17 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
         private void Radiobutton_Click(object sender, RoutedEventArgs e)
         {
-            RadioButton chk = (RadioButton)sender;
-            if (chk == null)
+            RadioButton radioButton = (RadioButton)sender;
+            if (radioButton == null)
                 return;
-            string cpname = chk.Name;
-            if (cpname.Equals("Showonly"))
+            string buttonName = radioButton.Name;
+            if (buttonName.Equals("Showonly"))
             {
                 if (Bistatus == BuildingInstructionsStatus.Show)
                     return;
                 Bistatus = BuildingInstructionsStatus.Show;
             }
-            else if (cpname.Equals("Hideonly"))
+            else if (buttonName.Equals("Hideonly"))
             {
                 if (Bistatus == BuildingInstructionsStatus.Hide)
                     return;
