@@ -233,7 +233,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 {
                     fadeInContext.Begin();
 
-                    Entry e = item.Entry as Entry;
+                    Entry e = item.Entry;
                     if ((e.SubEntries != null) && (e.SubEntries.Count > 0))
                     {
                         contextPanel.Load(item, 0, ToggleColor, editor);
@@ -251,7 +251,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             WheelGroup wheelGroupItem = entry as WheelGroup;
             WheelProject wheelProjectItem = entry as WheelProject;
             if (wheelCategoryItem != null)
-                contextPanel.bindAttachment((wheelCategoryItem as WheelEntry).WheelAttachments, editor);
+                contextPanel.bindAttachment(wheelCategoryItem.WheelAttachments, editor);
             if (wheelGroupItem != null)
             {
                 // Groups take the attachments of their first project and fall back to their own.
@@ -262,7 +262,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
                 contextPanel.bindAttachment(_attachments, editor);
             }
             if (wheelProjectItem != null)
-                contextPanel.bindAttachment((wheelProjectItem as WheelEntry).WheelAttachments, editor);
+                contextPanel.bindAttachment(wheelProjectItem.WheelAttachments, editor);
         }
 
         #endregion
@@ -818,8 +818,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             // Projects of the given pack whose tag lists contain the exact SearchKey, narrowed by
             // the same Show/Hide building-instructions rule as GetProjectsList.
-            List<WheelProject> WheelProjectitems = SearchItemsMasterList.Where(items => ((items.ContentPack.Equals(contentpackname)) && (items.CategoryItems.Any(p => p.categoryItems.Any(t => t.Equals(item.SearchKey))))) && ((Bistatus != BuildingInstructionsStatus.Show) ? (!items.CategoryItems.Any(p => p.categoryType.Contains("BI"))) : (items.CategoryItems.Any(p => p.categoryType.Contains("BI"))))).Select(items => items.ProjectItem).ToList();
-            return WheelProjectitems;
+            return SearchItemsMasterList.Where(items => ((items.ContentPack.Equals(contentpackname)) && (items.CategoryItems.Any(p => p.categoryItems.Any(t => t.Equals(item.SearchKey))))) && ((Bistatus != BuildingInstructionsStatus.Show) ? (!items.CategoryItems.Any(p => p.categoryType.Contains("BI"))) : (items.CategoryItems.Any(p => p.categoryType.Contains("BI"))))).Select(items => items.ProjectItem).ToList();
         }
 
         private void CreateContentPackCheckBox()
@@ -948,8 +947,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         private int ExtractNumber(string input)
         {
             // Keeps only the digits, so "(12)" becomes 12. Throws if the input has no digits.
-            int number = Convert.ToInt32(Regex.Replace(input, "[^0-9]+", string.Empty));
-            return number;
+            return Convert.ToInt32(Regex.Replace(input, "[^0-9]+", string.Empty));
         }
 
         private List<string> GetParentList(string itemname)
@@ -1097,7 +1095,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         private void chk_Click(object sender, RoutedEventArgs e)
         {
             CheckBox chk = sender as CheckBox;
-            string tagname = ((object)chk.Tag).ToString();
+            string tagname = chk.Tag.ToString();
             bool isChecked = (bool)chk.IsChecked;
 
             // Unchecking a pack clears its tags. Checking a pack copies the checked state of
@@ -1184,8 +1182,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             // Unlike GetProjectsList this matches the category type with Equals("BI"), not
             // Contains, so a type such as "BIX" counts differently here than on the wheel.
-            int Count = SearchItemsMasterList.Where(items => (items.ContentPack.Equals(key)) && ((Bistatus != BuildingInstructionsStatus.Show) ? (!items.CategoryItems.Any(p => p.categoryType.Equals("BI"))) : (items.CategoryItems.Any(p => p.categoryType.Equals("BI"))))).Count();
-            return Count;
+            return SearchItemsMasterList.Where(items => (items.ContentPack.Equals(key)) && ((Bistatus != BuildingInstructionsStatus.Show) ? (!items.CategoryItems.Any(p => p.categoryType.Equals("BI"))) : (items.CategoryItems.Any(p => p.categoryType.Equals("BI"))))).Count();
         }
 
         private bool isAnyContentPackSelected()
