@@ -35,7 +35,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
 
             // A BeginTime of zero makes this track start with the storyboard instead of after a
             // delay.
-            doubleAnimationUsingKeyFrames.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames.BeginTime = TimeSpan.Zero;
             // Scale grows from 0 to 1, so the popup expands from a point to full size.
             doubleAnimationUsingKeyFrames.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 0d));
             doubleAnimationUsingKeyFrames.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 1d));
@@ -43,16 +43,16 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames, objectToBeAnimated);
             // Index 0 of the TransformGroup is expected to be the ScaleTransform. Reordering the
             // transforms in the markup breaks this path.
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleX)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleX)"));
 
-            doubleAnimationUsingKeyFrames1.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames1.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames1.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 0d));
             doubleAnimationUsingKeyFrames1.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 1d));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames1);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames1, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames1, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleY)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames1, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleY)"));
 
-            doubleAnimationUsingKeyFrames2.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames2.BeginTime = TimeSpan.Zero;
             // Position moves from (fromX, fromY) to (toX, toY). For example, 0 to 200 moves the
             // popup 200 units right over 0.4 s.
             doubleAnimationUsingKeyFrames2.KeyFrames.Add(getSplineDoubleKeyFrame(0d, fromX));
@@ -60,23 +60,23 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             storyboard.Children.Add(doubleAnimationUsingKeyFrames2);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames2, objectToBeAnimated);
             // Index 3 of the TransformGroup is expected to be the TranslateTransform.
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames2, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.X)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames2, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.X)"));
 
-            doubleAnimationUsingKeyFrames3.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames3.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames3.KeyFrames.Add(getSplineDoubleKeyFrame(0d, fromY));
             doubleAnimationUsingKeyFrames3.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, toY));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames3);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames3, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames3, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.Y)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames3, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.Y)"));
 
-            doubleAnimationUsingKeyFrames4.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames4.BeginTime = TimeSpan.Zero;
             // Opacity fades in over the same 0.4 s as the scale, so the popup is invisible at size
             // 0.
             doubleAnimationUsingKeyFrames4.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 0d));
             doubleAnimationUsingKeyFrames4.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 1d));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames4);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames4, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames4, new PropertyPath("(UIElement.Opacity)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames4, new PropertyPath("(UIElement.Opacity)"));
 
             return storyboard;
         }
@@ -102,42 +102,42 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             DoubleAnimationUsingKeyFrames doubleAnimationUsingKeyFrames3 = new DoubleAnimationUsingKeyFrames();
             DoubleAnimationUsingKeyFrames doubleAnimationUsingKeyFrames4 = new DoubleAnimationUsingKeyFrames();
 
-            doubleAnimationUsingKeyFrames.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 1d));
             doubleAnimationUsingKeyFrames.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 0d));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleX)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleX)"));
 
-            doubleAnimationUsingKeyFrames1.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames1.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames1.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 1d));
             doubleAnimationUsingKeyFrames1.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 0d));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames1);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames1, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames1, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleY)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames1, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[0].(ScaleTransform.ScaleY)"));
 
-            doubleAnimationUsingKeyFrames2.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames2.BeginTime = TimeSpan.Zero;
             // The from/to values are swapped on purpose. The popup travels from its shown position
             // back to its start point.
             doubleAnimationUsingKeyFrames2.KeyFrames.Add(getSplineDoubleKeyFrame(0d, toX));
             doubleAnimationUsingKeyFrames2.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, fromX));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames2);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames2, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames2, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.X)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames2, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.X)"));
 
-            doubleAnimationUsingKeyFrames3.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames3.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames3.KeyFrames.Add(getSplineDoubleKeyFrame(0d, toY));
             doubleAnimationUsingKeyFrames3.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, fromY));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames3);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames3, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames3, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.Y)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames3, new PropertyPath("(UIElement.RenderTransform).(TransformGroup.Children)[3].(TranslateTransform.Y)"));
 
-            doubleAnimationUsingKeyFrames4.BeginTime = new TimeSpan?(new TimeSpan(0L));
+            doubleAnimationUsingKeyFrames4.BeginTime = TimeSpan.Zero;
             doubleAnimationUsingKeyFrames4.KeyFrames.Add(getSplineDoubleKeyFrame(0d, 1d));
             doubleAnimationUsingKeyFrames4.KeyFrames.Add(getSplineDoubleKeyFrame(0.4, 0d));
             storyboard.Children.Add(doubleAnimationUsingKeyFrames4);
             Storyboard.SetTarget(doubleAnimationUsingKeyFrames4, objectToBeAnimated);
-            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames4, new PropertyPath("(UIElement.Opacity)", new object[0]));
+            Storyboard.SetTargetProperty(doubleAnimationUsingKeyFrames4, new PropertyPath("(UIElement.Opacity)"));
 
             return storyboard;
         }
