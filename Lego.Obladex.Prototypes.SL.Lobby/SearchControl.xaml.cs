@@ -177,7 +177,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         public event WheelItemChosenEvent WheelItemChosen;
         public event WheelItemChosenEvent WheelItemActivated;
         private MenuItem chosenItem = null;
-        private bool searchflag = false;
+        private bool contextUpdatePending = false;
 
         private void Wheel_ItemClick(object sender, MouseButtonEventArgs e)
         {
@@ -464,7 +464,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             {
                 searchtimer.Stop();
                 chosenItem = item;
-                searchflag = true;
+                contextUpdatePending = true;
                 contextPanel.Opacity = 0;
                 curIndex = searchPanel.GetItemIndex(chosenItem);
                 count = searchPanel.Count;
@@ -486,7 +486,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             // they do nothing.
             if ((e.Key == Key.Up && curIndex != 0) || (e.Key == Key.Down && curIndex != (count - 1)))
             {
-                searchflag = false;
+                contextUpdatePending = false;
                 searchtimer.Stop();
                 contextPanel.Visibility = Visibility.Collapsed;
             }
@@ -495,9 +495,9 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         public event EventHandler SearchContextLoaded;
         private void searchtimer_Tick(object sender, EventArgs e)
         {
-            // The ends of the list reload even after DisableTimer cleared searchflag, because the
+            // The ends of the list reload even after DisableTimer cleared contextUpdatePending, because the
             // key press there does not move the wheel.
-            if (searchflag == true || (curIndex == 0 || curIndex == count - 1))
+            if (contextUpdatePending == true || (curIndex == 0 || curIndex == count - 1))
             {
                 updateContextInfo(chosenItem, Editor);
                 searchtimer.Stop();
