@@ -410,7 +410,7 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
         {
             FrameworkElement elem = child as FrameworkElement;
             FrameworkElement panelControl = elem.FindName("LayoutRoot") as FrameworkElement;
-            MenuControl parent = (MenuControl)((FrameworkElement)panelControl.Parent);
+            MenuControl parent = (MenuControl)panelControl.Parent;
 
             return parent;
         }
