@@ -63,8 +63,8 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             searchPanel._topArrow.MouseLeftButtonDown += new MouseButtonEventHandler(SearchPanel_ArrowClick);
             searchPanel._botArrow.MouseLeftButtonDown += new MouseButtonEventHandler(SearchPanel_ArrowClick);
             this.searchPanel.MouseWheel += this.searchPanel_MouseWheel;
-            searchPanel.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChaged);
-            searchPanel.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChaged);
+            searchPanel.TopArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_TopArrowChanged);
+            searchPanel.BotArrowChanged += new MenuControl.ArrowStatusChanged(panelControl_BotArrowChanged);
             searchPanel.Wheel.ItemClick += new MouseButtonEventHandler(Wheel_ItemClick);
             refreshMouseOver = new ImageSourceConverter().ConvertFromString("images/refresh_Mouseover.png") as ImageSource;
             refreshMouseLeave = new ImageSourceConverter().ConvertFromString("images/refresh.png") as ImageSource;
@@ -91,12 +91,12 @@ namespace Lego.Obladex.Prototypes.SL.Lobby
             searchPanel.UpdateArrowsColor(isChange);
         }
 
-        void panelControl_BotArrowChaged(bool insideArrow)
+        void panelControl_BotArrowChanged(bool insideArrow)
         {
             insideBotArrow = insideArrow;
         }
 
-        void panelControl_TopArrowChaged(bool insideArrow)
+        void panelControl_TopArrowChanged(bool insideArrow)
         {
             insideTopArrow = insideArrow;
         }
