@@ -88,7 +88,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// <summary>
         /// Dependency property registered for <see cref="ProgramSource"/>.
         /// </summary>
-        public static readonly DependencyProperty ProgramSourceProperty = DependencyProperty.Register("ProgramSource", typeof(ImageSource), typeof(ProgramControl), new PropertyMetadata((PropertyChangedCallback)(null)));
+        public static readonly DependencyProperty ProgramSourceProperty = DependencyProperty.Register("ProgramSource", typeof(ImageSource), typeof(ProgramControl), new PropertyMetadata(null));
 
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public void InitializeComponent() {
