@@ -291,14 +291,14 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         private void CreateTreeStructure(Collection<BlockElement> treeDataBlocks,HighlightTree highlightTree) {
 
             foreach (var block in treeDataBlocks) {
-                var node = CreateHighlightreeNode(block);
+                var node = CreateHighlightTreeNode(block);
                 highlightTree.AddChild(node);
                 if (block.Children.Count > 0) {
                     CreateTreeStructure(block.Children, node);
                 }
             }
         }
-        private HighlightTree CreateHighlightreeNode(BlockElement block) {
+        private HighlightTree CreateHighlightTreeNode(BlockElement block) {
             
 
             bool highlight = block.IsHighlight;
@@ -336,7 +336,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             }
             
             var childid = block.Id;
-            var parendid = block.Parent_Id;
+            var parentId = block.Parent_Id;
 
             // Only highlightable blocks get a glow image and glow rectangle; for the rest both
             // stay null, which later collapses the highlighter and makes the mouse cursor show the
@@ -381,7 +381,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             if(block.TooltipText!=null){
                 tooltipText = block.TooltipText.Trim();
             }
-            return new HighlightTree(childid, parendid,mousearealist,imgsrc,rect_highlight,startTime,stopTime,  tooltipText,highlightID);
+            return new HighlightTree(childid, parentId,mousearealist,imgsrc,rect_highlight,startTime,stopTime,  tooltipText,highlightID);
         }
 
         /// <summary>
