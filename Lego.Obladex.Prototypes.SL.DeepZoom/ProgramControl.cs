@@ -311,12 +311,12 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             int parentoffset = block.Offset;
             
             if (block.blockHitArea != null) {
-                foreach (var BlockHitArea in block.blockHitArea) {
+                foreach (var hitArea in block.blockHitArea) {
                     // Each hit area becomes a Rect in the program image's own coordinates, so a
                     // block may own several separate clickable regions.
                     mousearealist.Add(new Rect(
-                        BlockHitArea.blockX, BlockHitArea.blockY,
-                            BlockHitArea.blockW, BlockHitArea.blockH
+                        hitArea.blockX, hitArea.blockY,
+                            hitArea.blockW, hitArea.blockH
                         ));
                 }
             }
@@ -325,9 +325,9 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             // otherwise its single StartVideoPos/EndVideoPos pair is used, so startTime and
             // stopTime always hold at least one entry and stay the same length.
             if (block.videoPosition != null) {
-                foreach (var BlockVideoPosition in block.videoPosition) {
-                    startTime.Add(BlockVideoPosition.VideoStart);
-                    stopTime.Add(BlockVideoPosition.VideoEnd);
+                foreach (var videoPosition in block.videoPosition) {
+                    startTime.Add(videoPosition.VideoStart);
+                    stopTime.Add(videoPosition.VideoEnd);
                 }
             } else {
                 startTime.Add(block.StartVideoPos);
