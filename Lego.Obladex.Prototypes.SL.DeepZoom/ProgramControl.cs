@@ -235,8 +235,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         public bool doHighlighting = true;
         private string commonGlowImage;
         private PluginType PluginType;
-        private double tl;
-        private double tt;
+        private double tooltipLeft;
+        private double tooltipTop;
         /// <summary>
         /// The scale transform is attached to the image here, but ChangeZoom later scales
         /// programcanvas with a new transform and leaves this one at 1.
@@ -924,10 +924,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             int selectedRect = -1;
             int test = 0;
 
-            // tl and tt are reset on every move, so the guard below always passes except when the
-            // new position equals -1.
-            tl = -1;
-            tt = -1;
+            // tooltipLeft and tooltipTop are reset on every move, so the guard below always passes
+            // except when the new position equals -1.
+            tooltipLeft = -1;
+            tooltipTop = -1;
             tooltipControl.InitialDelay = TimeSpan.FromSeconds(.5);
             tooltipControl.DisplayTime = TimeSpan.FromSeconds(5);
             if (item != null) {
@@ -948,14 +948,14 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                 if (selectedRect >= 0) {
                     tmpy = top + item.mousearea[selectedRect].Top;
                     tmpx = left + item.mousearea[selectedRect].Left;
-                    if (tmpy != tt && tmpx != tl) {
+                    if (tmpy != tooltipTop && tmpx != tooltipLeft) {
                         tooltiprect.Width = item.mousearea[selectedRect].Width;
                         tooltiprect.Height = item.mousearea[selectedRect].Height;
 
                         tooltiprect.SetValue(Canvas.TopProperty, tmpy);
                         tooltiprect.SetValue(Canvas.LeftProperty, tmpx);
-                        tt = tmpy;
-                        tl = tmpx;
+                        tooltipTop = tmpy;
+                        tooltipLeft = tmpx;
                     }
                 }
                 tooltiprect.Visibility = Visibility.Visible;
