@@ -581,8 +581,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// </summary>
         private void GetHighlightedChildren(HighlightTree highlightItem, TimeSpan time) {
             foreach (var child in highlightItem.Children) {
-                bool times = GetHighlightItemsInTime(child, time);
-                    if (times) {
+                bool inTime = GetHighlightItemsInTime(child, time);
+                    if (inTime) {
                         
                         var curitem = new HighlightTree(child.childId, 0, null, null, child.glowArea, child.startTime, child.stopTime, null, null);
                         
@@ -922,7 +922,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             HighlightTree item = findItem(cy2);
 
             int selectedRect = -1;
-            int test = 0;
+            int index = 0;
 
             // tooltipLeft and tooltipTop are reset on every move, so the guard below always passes
             // except when the new position equals -1.
@@ -935,10 +935,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                 // matches the one findItem used.
                 foreach (var m in item.mousearea) {
                     if (cy2.X > m.Left && cy2.X < m.Right && cy2.Y > m.Top && cy2.Y < m.Bottom) {
-                        selectedRect = test;
+                        selectedRect = index;
                         break;
                     }
-                    test++;
+                    index++;
                 }
 
                 double left = (double)program.GetValue(Canvas.LeftProperty);
