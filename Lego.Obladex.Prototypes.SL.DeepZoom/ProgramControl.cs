@@ -681,8 +681,6 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         public event ItemClicked itemClicked;
 
         private void Image_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            Canvas pCanvas = (Canvas)program.Parent;
-            Point cy1 = e.GetPosition(pCanvas);
             Point cy2 = e.GetPosition(program);
             HighlightTree curItem = findItem(cy2);
             if(curItem!=null){
@@ -913,9 +911,6 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// first of its hit areas that contains the pointer.
         /// </summary>
         private void Image_MouseMove(object sender, MouseEventArgs e) {
-            Canvas pCanvas = (Canvas)program.Parent;
-
-            Point cy1 = e.GetPosition(pCanvas);
             Point cy2 = e.GetPosition(program);
 
 
