@@ -622,31 +622,31 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// clickCanvas for placing the custom cursor.
         /// </summary>
         public void updateHighlightAndCursor(MouseEventArgs e, bool mouseDown) {
-            var cy2 = e.GetPosition(program);
-            var cyCanvas = e.GetPosition(clickCanvas);
+            var imagePoint = e.GetPosition(program);
+            var canvasPoint = e.GetPosition(clickCanvas);
             // Outside the top or left of the canvas the system arrow is restored and no highlight
             // is updated.
-            if (cyCanvas.X < 0 || cyCanvas.Y < 0) {
-                setCursor(CursorType.Cursor_Normal, cyCanvas);
+            if (canvasPoint.X < 0 || canvasPoint.Y < 0) {
+                setCursor(CursorType.Cursor_Normal, canvasPoint);
                 return;
             }
 
-            HighlightTree curItem = findItem(cy2);
+            HighlightTree curItem = findItem(imagePoint);
             
             if (mouseDown) {
-                setCursor(CursorType.Cursor_Fist, cyCanvas);
+                setCursor(CursorType.Cursor_Fist, canvasPoint);
             } else if (curItem != null) {
                 if (PluginType == PluginType.ProgramAnimation) {
                     if (curItem.glowImage != null) {
-                        setCursor(CursorType.Cursor_Finger, cyCanvas);
+                        setCursor(CursorType.Cursor_Finger, canvasPoint);
                     } else {
-                        setCursor(CursorType.Cursor_Hand, cyCanvas);
+                        setCursor(CursorType.Cursor_Hand, canvasPoint);
                     }
                 } else if (PluginType == PluginType.ProgramGuide) {
-                    setCursor(CursorType.Cursor_Finger, cyCanvas);
+                    setCursor(CursorType.Cursor_Finger, canvasPoint);
                 }
             } else {
-                setCursor(CursorType.Cursor_Hand, cyCanvas);
+                setCursor(CursorType.Cursor_Hand, canvasPoint);
             }
            
             if (doHighlighting) {
@@ -681,8 +681,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         public event ItemClicked itemClicked;
 
         private void Image_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            Point cy2 = e.GetPosition(program);
-            HighlightTree curItem = findItem(cy2);
+            Point imagePoint = e.GetPosition(program);
+            HighlightTree curItem = findItem(imagePoint);
             if(curItem!=null){
                 if (itemClicked != null)
                 {
@@ -698,8 +698,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
 
         public double getOffsetX(MouseEventArgs e) {
             Canvas pCanvas = (Canvas)program.Parent;
-            Point cy1 = e.GetPosition(pCanvas);
-            return cy1.X;
+            Point canvasPoint = e.GetPosition(pCanvas);
+            return canvasPoint.X;
         }
 
         public double getImageOffsetY() {
@@ -709,8 +709,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
 
         public double getOffsetY(MouseEventArgs e) {
             Canvas pCanvas = (Canvas)program.Parent;
-            Point cy1 = e.GetPosition(pCanvas);
-            return cy1.Y;
+            Point canvasPoint = e.GetPosition(pCanvas);
+            return canvasPoint.Y;
         }
 
         public event MouseButtonEventHandler imageMouseDown;
@@ -911,10 +911,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// first of its hit areas that contains the pointer.
         /// </summary>
         private void Image_MouseMove(object sender, MouseEventArgs e) {
-            Point cy2 = e.GetPosition(program);
+            Point imagePoint = e.GetPosition(program);
 
 
-            HighlightTree item = findItem(cy2);
+            HighlightTree item = findItem(imagePoint);
 
             int selectedRect = -1;
             int index = 0;
@@ -929,7 +929,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                 // Uses the same strict bounds as HighlightTree.within, so the area found here
                 // matches the one findItem used.
                 foreach (var m in item.mousearea) {
-                    if (cy2.X > m.Left && cy2.X < m.Right && cy2.Y > m.Top && cy2.Y < m.Bottom) {
+                    if (imagePoint.X > m.Left && imagePoint.X < m.Right && imagePoint.Y > m.Top && imagePoint.Y < m.Bottom) {
                         selectedRect = index;
                         break;
                     }
