@@ -520,8 +520,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                         // Overlays are drawn only up to the end of curItem's first time range,
                         // even when a later range or a child is still active.
                         if (time <= stoptime) {
-                            foreach (var ancestor1 in ancestor) {
-                                SetHighlightItem(ancestor1);
+                            foreach (var ancestorItem in ancestor) {
+                                SetHighlightItem(ancestorItem);
                             }
                         }
                     } else {
@@ -532,21 +532,21 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                     if (curTimeHighlight == null || curTimeHighlight.Count==0) {
                         return true;
                     } else {
-                        foreach (var curItem1 in curTimeHighlight) {
+                        foreach (var activeItem in curTimeHighlight) {
 
-                            var root = new HighlightTree(curItem1.childId, 0, null, null, curItem1.glowArea, curItem1.startTime, curItem1.stopTime, null, null);
+                            var root = new HighlightTree(activeItem.childId, 0, null, null, activeItem.glowArea, activeItem.startTime, activeItem.stopTime, null, null);
 
                             var check = CheckForExistingItem(root, time);
                             if (!check) {
-                                ancestor.Add(curItem1);
+                                ancestor.Add(activeItem);
                             }
-                            GetHighlightedChildren(curItem1, time);
+                            GetHighlightedChildren(activeItem, time);
 
                             // This runs once per active top-level block; items added earlier are
                             // redrawn, but SetHighlightItem does not add an image already on the
                             // canvas a second time.
-                            foreach (var ancestor1 in ancestor) {
-                                SetHighlightItem(ancestor1);
+                            foreach (var ancestorItem in ancestor) {
+                                SetHighlightItem(ancestorItem);
                             }
                         }
                     }
