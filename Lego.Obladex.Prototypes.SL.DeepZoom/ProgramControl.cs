@@ -737,8 +737,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                         bool found = highlightImagesLookup.TryGetValue(item.glowImage, out resHighlightImage);
                         if (found) {
                             highlighter.Source = resHighlightImage;
-                            highlighter.SetValue(Canvas.TopProperty, (double)program.GetValue(Canvas.TopProperty) + (double)item.glowArea.Value.Top);
-                            highlighter.SetValue(Canvas.LeftProperty, (double)program.GetValue(Canvas.LeftProperty) + (double)item.glowArea.Value.Left);
+                            highlighter.SetValue(Canvas.TopProperty, (double)program.GetValue(Canvas.TopProperty) + item.glowArea.Value.Top);
+                            highlighter.SetValue(Canvas.LeftProperty, (double)program.GetValue(Canvas.LeftProperty) + item.glowArea.Value.Left);
                             highlighter.Visibility = Visibility.Visible;
                         }
                     }
@@ -764,8 +764,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                     item.highlightImage.Source = resHighlightImage;
                     if (!programcanvas.Children.Contains(item.highlightImage)) {
                         programcanvas.Children.Add(item.highlightImage);
-                        item.highlightImage.SetValue(Canvas.TopProperty, (double)program.GetValue(Canvas.TopProperty) + (double)item.glowArea.Value.Top);
-                        item.highlightImage.SetValue(Canvas.LeftProperty, (double)program.GetValue(Canvas.LeftProperty) + (double)item.glowArea.Value.Left);
+                        item.highlightImage.SetValue(Canvas.TopProperty, (double)program.GetValue(Canvas.TopProperty) + item.glowArea.Value.Top);
+                        item.highlightImage.SetValue(Canvas.LeftProperty, (double)program.GetValue(Canvas.LeftProperty) + item.glowArea.Value.Left);
                         item.highlightImage.Visibility = Visibility.Visible;
                     }
                 }
