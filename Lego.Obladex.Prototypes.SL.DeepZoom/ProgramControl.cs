@@ -692,25 +692,21 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         }
 
         public double getImageOffsetX() {
-            var pCanvasX = (double)program.GetValue(Canvas.LeftProperty);
-            return pCanvasX;
+            return (double)program.GetValue(Canvas.LeftProperty);
         }
 
         public double getOffsetX(MouseEventArgs e) {
             Canvas pCanvas = (Canvas)program.Parent;
-            Point canvasPoint = e.GetPosition(pCanvas);
-            return canvasPoint.X;
+            return e.GetPosition(pCanvas).X;
         }
 
         public double getImageOffsetY() {
-            var pCanvasY = (double)program.GetValue(Canvas.TopProperty);
-            return pCanvasY;
+            return (double)program.GetValue(Canvas.TopProperty);
         }
 
         public double getOffsetY(MouseEventArgs e) {
             Canvas pCanvas = (Canvas)program.Parent;
-            Point canvasPoint = e.GetPosition(pCanvas);
-            return canvasPoint.Y;
+            return e.GetPosition(pCanvas).Y;
         }
 
         public event MouseButtonEventHandler imageMouseDown;
