@@ -174,11 +174,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             double _offsetY = Convert.ToDouble(txtYcor.Text);
             if (magslider != null)
             {
-                double ContainerWidth = mainImage.program.ContainerWidth;
-                double ContainerHeight = mainImage.program.ContainerHeight;
                 double num2 = GetZoomSliderValue();
                 this.zoomlevel.Text = num2.ToString();
-                double num3 = magslider.Value;
                 this.percentage.Text = Math.Round(100 * num2).ToString() + "%";
                 mainImage.program.ChangeZoom(num2);
 
