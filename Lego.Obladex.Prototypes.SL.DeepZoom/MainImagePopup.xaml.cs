@@ -140,10 +140,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         public void SetZoomLevel(double zoomValue)
         {
             zoomlevel.Text = zoomValue.ToString();
-            double num = 100 - zoomValue * 100;
+            double sliderValue = 100 - zoomValue * 100;
             // Setting the slider raises magslider_ValueChanged once loaded, which recomputes the
             // zoom from the slider and calls ChangeZoom again.
-            magslider.Value = num;
+            magslider.Value = sliderValue;
             this.percentage.Text = Math.Round(100 * zoomValue).ToString() + "%";
             mainImage.program.ChangeZoom(zoomValue);
         }
@@ -174,10 +174,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             double _offsetY = Convert.ToDouble(txtYcor.Text);
             if (magslider != null)
             {
-                double num2 = GetZoomSliderValue();
-                this.zoomlevel.Text = num2.ToString();
-                this.percentage.Text = Math.Round(100 * num2).ToString() + "%";
-                mainImage.program.ChangeZoom(num2);
+                double zoomValue = GetZoomSliderValue();
+                this.zoomlevel.Text = zoomValue.ToString();
+                this.percentage.Text = Math.Round(100 * zoomValue).ToString() + "%";
+                mainImage.program.ChangeZoom(zoomValue);
 
             }
 
