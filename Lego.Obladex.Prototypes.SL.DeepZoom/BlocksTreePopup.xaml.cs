@@ -790,7 +790,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
 
         void EditButton_Click(object sender, RoutedEventArgs e)
         {
-            EnalbleEditForSelectedItem();
+            EnableEditForSelectedItem();
             HideContextMenu();
         }
         /// <summary>
@@ -839,7 +839,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         /// <summary>
         /// Enable the edit mode for index item which is selected
         /// </summary>
-        private void EnalbleEditForSelectedItem()
+        private void EnableEditForSelectedItem()
         {
             if (selectedNode != null)
             {
