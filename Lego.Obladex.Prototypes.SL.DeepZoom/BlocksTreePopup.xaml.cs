@@ -796,11 +796,11 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         /// <summary>
         /// Register the events of Stack panel and button 
         /// </summary>
-        /// <param name="_stackPanel"></param>
-        void CreateEvent(StackArea _stackPanel)
+        /// <param name="_stackArea"></param>
+        void CreateEvent(StackArea _stackArea)
         {
             StackPanel stackPanel;
-            if (_stackPanel == StackArea.BlockHitArea)
+            if (_stackArea == StackArea.BlockHitArea)
             {
                 stackPanel = BlockChildStackPanel;
                 // Handlers are removed before being added so calling this again for the same rows
