@@ -631,18 +631,18 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                         selectedNode.HighlightImage = highlightimage_txt.Text;
                         selectedNode.Offset = Convert.ToInt32(offset_txt.Text);
 
-                        bool ishilghlight = false;
+                        bool isHighlight = false;
                         // IsChecked is nullable; only an explicit true counts, and null or
                         // indeterminate is stored as false.
                         if (ishighlight_checkbox.IsChecked == true && ishighlight_checkbox.IsChecked != null)
                         {
-                            ishilghlight = true;
+                            isHighlight = true;
                         }
                         else
                         {
-                            ishilghlight = false;
+                            isHighlight = false;
                         }
-                        selectedNode.IsHighlight = ishilghlight;
+                        selectedNode.IsHighlight = isHighlight;
 
                         MessageBox.Show("Data Saved For: " + selectedNode.Text.ToString());
                         DisableEditForSelectedItem();
