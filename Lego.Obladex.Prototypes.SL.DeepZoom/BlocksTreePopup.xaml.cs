@@ -310,8 +310,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                     maxChild = 0;
                     GetMaxID(objectTree);
                     childId = maxChild + 1;
-                    BlockElement blankObject1 = new BlockElement("Block", childId, selectedNode.Id, 0, 0, 0, 0, 0, 0, 0, 0, "", "", "", 0,false,-1, -1);
-                    selectedNode.Add(blankObject1);
+                    BlockElement blankBlock = new BlockElement("Block", childId, selectedNode.Id, 0, 0, 0, 0, 0, 0, 0, 0, "", "", "", 0,false,-1, -1);
+                    selectedNode.Add(blankBlock);
                 }
             }
             else
@@ -332,8 +332,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                     // A top-level block uses its own id as Parent_Id; AddNode and paste follow the
                     // same rule.
                     parentId = childId;
-                    BlockElement blankObject2 = new BlockElement("Block", childId, parentId, 0, 0, 0, 0, 0, 0, 0, 0, "", "", "", 0, false, -1, -1);
-                    blocksCollectionparent.Add(blankObject2);
+                    BlockElement blankBlock = new BlockElement("Block", childId, parentId, 0, 0, 0, 0, 0, 0, 0, 0, "", "", "", 0, false, -1, -1);
+                    blocksCollectionparent.Add(blankBlock);
                     CallAddItemSource(blocksCollectionparent);
                 }
             }
