@@ -461,7 +461,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
 
             try
             {
-                int intNoOfBlocks = Convert.ToInt32(text_blocks.Text.ToString());
+                int intNoOfBlocks = Convert.ToInt32(text_blocks.Text);
 
                 if (intNoOfBlocks <= 0)
                 {
@@ -745,8 +745,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             HyperlinkButton hpbutton = (HyperlinkButton)sender;
             // The row's panel is chosen by whether the delete button's name contains "Video"; any
             // other name is treated as a hit-area row.
-            StackPanel stackPanel = hpbutton.Name.ToString().Contains("Video") ? VideoChildStackPanel : BlockChildStackPanel;
-            StackArea stackArea = hpbutton.Name.ToString().Contains("Video") ? StackArea.BlockVideo : StackArea.BlockHitArea;
+            StackPanel stackPanel = hpbutton.Name.Contains("Video") ? VideoChildStackPanel : BlockChildStackPanel;
+            StackArea stackArea = hpbutton.Name.Contains("Video") ? StackArea.BlockVideo : StackArea.BlockHitArea;
 
             // The last remaining row cannot be deleted, which keeps at least one row in each
             // panel.
