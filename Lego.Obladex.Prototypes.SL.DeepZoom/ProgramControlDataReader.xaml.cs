@@ -12,7 +12,6 @@ using NationalInstruments.X3.PluginInterfaces;
 using System.Collections.ObjectModel;
 using System.Windows.Browser;
 using NationalInstruments.GuidedHelpFramework.Interfaces;
-using system = System;
 
 
 namespace Lego.Obladex.Prototypes.SL.DeepZoom
