@@ -439,7 +439,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                                 {
                                     // The arrow is turned to 0.5 once an image exists; cancel sets
                                     // it back to 0 only when there is no image at all.
-                                    double arrowRotation = 0.5;
+                                    double arrowOpacity = 0.5;
                                     previewMainImageBytes = previewFileBytes;
                                     previewMainImageBitmap = new BitmapImage();
                                     // The bitmap reads from a stream over the picked bytes; the
@@ -456,7 +456,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                                     ImagePopup.mainImage.Visibility = Visibility.Visible;
 
                                     ImagePopup.SetFrame();
-                                    ImagePopup.updateArrow(arrowRotation);
+                                    ImagePopup.updateArrow(arrowOpacity);
 
                                     // Picking a new image marks the popup as unsaved, so closing
                                     // it prompts through CheckForSave.
@@ -537,8 +537,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             //When there is no image,then update the arrow 
             if ((localSavedBitmap == null) && (pluginBitmap == null))
             {
-                double arrowRotation = 0;
-                ImagePopup.updateArrow(arrowRotation);
+                double arrowOpacity = 0;
+                ImagePopup.updateArrow(arrowOpacity);
             }
             ImagePopup.mainImage.Visibility = Visibility.Visible;
             UpdateMainImage();
