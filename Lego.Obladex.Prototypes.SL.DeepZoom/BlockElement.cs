@@ -157,18 +157,18 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                 }
             }
         }
-        private int blocks_hight;
+        private int blocks_height;
         public int Blocks_Height
         {
             get
             {
-                return this.blocks_hight;
+                return this.blocks_height;
             }
             set
             {
-                if (value != this.blocks_hight)
+                if (value != this.blocks_height)
                 {
-                    this.blocks_hight = value;
+                    this.blocks_height = value;
                     onPropertyChanged(this, "Blocks_Height");
                 }
             }
@@ -223,18 +223,18 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             }
         }
 
-        private int highlight_hight;
+        private int highlight_height;
         public int Highlight_Height
         {
             get
             {
-                return this.highlight_hight;
+                return this.highlight_height;
             }
             set
             {
-                if (value != this.highlight_hight)
+                if (value != this.highlight_height)
                 {
-                    this.highlight_hight = value;
+                    this.highlight_height = value;
                     onPropertyChanged(this, "Highlight_Height");
                 }
             }
