@@ -31,15 +31,15 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         {
             // The row is named one past the highest tag in use. With rows "1" and "3", the new row
             // is tagged "4", so a tag is never given twice after a delete.
-            var nextInt32 = NextTag(stackPanel);
-            var newStackPanel = new BlockStackPanel(blockHitArea, nextInt32.ToString());
+            var nextTag = NextTag(stackPanel);
+            var newStackPanel = new BlockStackPanel(blockHitArea, nextTag.ToString());
             stackPanel.Children.Add(newStackPanel);
         }
 
         private void AddVideoStackPanel(StackPanel stackPanel, BlockVideoPosition videoPosition)
         {
-            var nextInt32 = NextTag(stackPanel);
-            var newStackPanel = new VideoStackPanel(videoPosition, nextInt32.ToString()); 
+            var nextTag = NextTag(stackPanel);
+            var newStackPanel = new VideoStackPanel(videoPosition, nextTag.ToString()); 
             stackPanel.Children.Add(newStackPanel);
         }
 
