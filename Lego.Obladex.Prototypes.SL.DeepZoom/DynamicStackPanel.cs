@@ -53,9 +53,9 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             var blocks = new List<BlockHitArea>();
 
             // Every child must be a BlockStackPanel, or the cast throws InvalidCastException.
-            foreach (var OneControl in _stackpanel.Children)
+            foreach (var oneControl in _stackpanel.Children)
             {
-                var oneStackPanel = (BlockStackPanel)OneControl;
+                var oneStackPanel = (BlockStackPanel)oneControl;
                 int blockX = 0, blockY = 0, blockWidth = 0, blockHeight = 0;
                 // Text that is not an integer in the current culture throws FormatException.
                 blockX = Convert.ToInt32(oneStackPanel.blockX_text.Text);
@@ -80,11 +80,11 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         {
             var blockVideos = new List<BlockVideoPosition>();
 
-            foreach (var OneControl in _stackpanel.Children)
+            foreach (var oneControl in _stackpanel.Children)
             {
                 // Every child must be a VideoStackPanel. Start and end are parsed with the current
                 // culture.
-                var oneStackPanel = (VideoStackPanel)OneControl;
+                var oneStackPanel = (VideoStackPanel)oneControl;
 
                 double videoStart = -1, videoEnd = -1;
                 videoStart = Convert.ToDouble(oneStackPanel.videoStart_text.Text);
