@@ -159,8 +159,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
 			return this.programRow;
 		}
 		
-        private void LoadVideo(MemoryStream me) {
-            this.videoControl.SetVideoSource(me);
+        private void LoadVideo(MemoryStream video) {
+            this.videoControl.SetVideoSource(video);
         }
 
 		private void Page1_MouseLeave(object sender, MouseEventArgs e) {
