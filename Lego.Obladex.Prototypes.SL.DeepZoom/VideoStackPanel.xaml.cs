@@ -31,7 +31,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             else
             {
                 videoStart_text.Text = "0";
-                videoEnd_text.Text = "0"; ;
+                videoEnd_text.Text = "0";
             }
         }
     }
