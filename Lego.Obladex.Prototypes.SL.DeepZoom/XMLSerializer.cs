@@ -26,8 +26,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                 // empty string.
                 memoryStream.Seek(0, SeekOrigin.Begin);
                 StreamReader reader = new StreamReader(memoryStream);
-                string xml = reader.ReadToEnd();
-                return xml;
+                return reader.ReadToEnd();
             }
         }
 
@@ -39,8 +38,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             {
                 DataContractSerializer serializer = new DataContractSerializer(typeof(T));
 
-                T data = (T)serializer.ReadObject(memoryStream);
-                return data;
+                return (T)serializer.ReadObject(memoryStream);
             }
         }
     }
