@@ -8,7 +8,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
         /// <summary>
         /// Each press of zoom in or out moves the zoom by this fixed step, not by a ratio.
         /// </summary>
-        private const double zoom_scale_factor = 0.01;
+        private const double zoom_step = 0.01;
         /// <summary>
         /// The zoom the reset button returns to; it is set whenever the centerer or Init supplies a
         /// fitted value.
@@ -97,8 +97,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             this.zoomOutbtn.Source = this.zoomOutMouseDown;
             // Zoom out stops once another step would reach zero or below, so the zoom stays
             // positive.
-            if (this.pc != null && this.value - zoom_scale_factor > 0) {
-                this.value = this.value - zoom_scale_factor;
+            if (this.pc != null && this.value - zoom_step > 0) {
+                this.value = this.value - zoom_step;
                 this.pc.ChangeZoom(this.value);
             }
         }
@@ -119,8 +119,8 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             this.zoomInbtn.Source = this.zoomInMouseDown;
             // While the zoom stays positive this test always passes, so zoom in has no upper
             // limit.
-            if (this.pc != null && this.value + zoom_scale_factor > 0) {
-                this.value = this.value + zoom_scale_factor;
+            if (this.pc != null && this.value + zoom_step > 0) {
+                this.value = this.value + zoom_step;
                 this.pc.ChangeZoom(this.value);
             }
         }
