@@ -151,7 +151,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         /// Inverse of SetZoomLevel's mapping: slider 0 gives 1, slider 40 gives 0.6, slider 100
         /// gives 0.
         /// </summary>
-        private double GetZoomSliderValue()
+        private double GetZoomFromSlider()
         {
             // Slider value 1 is special-cased to full zoom instead of 0.99.
             if (magslider.Value != 1)
@@ -174,7 +174,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             double _offsetY = Convert.ToDouble(txtYcor.Text);
             if (magslider != null)
             {
-                double zoomValue = GetZoomSliderValue();
+                double zoomValue = GetZoomFromSlider();
                 this.zoomlevel.Text = zoomValue.ToString();
                 this.percentage.Text = Math.Round(100 * zoomValue).ToString() + "%";
                 mainImage.program.ChangeZoom(zoomValue);
