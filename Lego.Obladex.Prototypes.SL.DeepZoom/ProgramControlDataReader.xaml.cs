@@ -181,7 +181,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             // Any state from an earlier step is dropped first, so a value saved locally for one
             // step is never carried over to the next step that is loaded.
             ClearLocalSavedData();
-            ClearPreViewSavedData();
+            ClearPreviewSavedData();
             
             // Main Image
             pluginBitmap = img;
@@ -260,7 +260,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
         /// <summary>
         /// Clear the saved preview data
         /// </summary>
-        private void ClearPreViewSavedData()
+        private void ClearPreviewSavedData()
         {
             
             previewMainImageBitmap = null;
