@@ -308,7 +308,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             var mousearealist = new List<System.Windows.Rect>();
             var startTime = new List<double>();
             var stopTime = new List<double>(); 
-            int parentoffset = block.Offset;
+            int offset = block.Offset;
             
             if (block.blockHitArea != null) {
                 foreach (var hitArea in block.blockHitArea) {
@@ -353,7 +353,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                 // With no offset the explicit Highlight_X/Y/Width/Height rectangle is used;
                 // otherwise the glow is placed at the first hit area shifted up and left by the
                 // offset, e.g. hit area (120, 80) with offset 10 gives a glow at (110, 70).
-                if (parentoffset == 0) {
+                if (offset == 0) {
                     rect_highlight = new Rect(
                     block.Highlight_X, block.Highlight_Y,
                     block.Highlight_Width, block.Highlight_Height);
@@ -362,7 +362,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                     // nullable and the block is drawn without a glow.
                     if (block.blockHitArea != null && block.blockHitArea.Count > 0) {
                         rect_highlight = new Rect(
-                        (block.blockHitArea[0].blockX - parentoffset), (block.blockHitArea[0].blockY - parentoffset),
+                        (block.blockHitArea[0].blockX - offset), (block.blockHitArea[0].blockY - offset),
                         block.blockHitArea[0].blockW, block.blockHitArea[0].blockH);
                     }
                 }
