@@ -429,10 +429,10 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                 if (x3Editor != null)
                 {
                     x3Editor.PromptAndAddFileToMediaDictionary(this,
-                        (Key) => {
-                            if (Key != null)
+                        (key) => {
+                            if (key != null)
                             {
-                                previewFileName = Key;
+                                previewFileName = key;
                                 IMediaDictionary guidedMedia = guidedHelpInstance.MediaDictionary;
                                 previewFileBytes = guidedMedia.GetFileData(previewFileName);
                                 if (previewFileName != null && previewFileBytes != null)
@@ -601,11 +601,11 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
             if (x3Editor != null)
             {
                 x3Editor.PromptAndAddFileToMediaDictionary(this,
-                    (Key) =>
+                    (key) =>
                     {
-                        if (Key != null)
+                        if (key != null)
                         {
-                            previewFileName = Key;
+                            previewFileName = key;
                             IMediaDictionary guidedMedia = guidedHelpInstance.MediaDictionary;
                             previewFileBytes = guidedMedia.GetFileData(previewFileName);
                             if (previewFileName != null && previewFileBytes != null)
@@ -733,11 +733,11 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom
                 if (x3Editor != null)
                 {
                     x3Editor.PromptAndAddFileToMediaDictionary(this,
-                        (Key) =>
+                        (key) =>
                         {
-                            if (Key != null)
+                            if (key != null)
                             {
-                                highlightfilename = Key;
+                                highlightfilename = key;
                                 IMediaDictionary guidedMedia = guidedHelpInstance.MediaDictionary;
                                 highlightdata = guidedMedia.GetFileData(highlightfilename);
                                 if (highlightfilename == null || highlightdata == null)
