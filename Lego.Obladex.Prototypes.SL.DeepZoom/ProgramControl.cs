@@ -335,7 +335,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
                 
             }
             
-            var childid = block.Id;
+            var childId = block.Id;
             var parentId = block.Parent_Id;
 
             // Only highlightable blocks get a glow image and glow rectangle; for the rest both
@@ -381,7 +381,7 @@ namespace Lego.Obladex.Prototypes.SL.DeepZoom {
             if(block.TooltipText!=null){
                 tooltipText = block.TooltipText.Trim();
             }
-            return new HighlightTree(childid, parentId,mousearealist,imgsrc,rect_highlight,startTime,stopTime,  tooltipText,highlightID);
+            return new HighlightTree(childId, parentId,mousearealist,imgsrc,rect_highlight,startTime,stopTime,  tooltipText,highlightID);
         }
 
         /// <summary>
