@@ -93,11 +93,6 @@ namespace Tests.DeepZoom
             Assert.Equal(178, guidePopup.mainImage.program.Height);
         }
 
-        private static TreeViewItem Node(BlocksTreePopup popup, string text)
-        {
-            return popup.TreeViewMain.GetContainers().Single(c => ((BlockElement)c.DataContext).Text == text);
-        }
-
         [Fact]
         public void TheTreeEditorAddsCopiesPastesAndDeletesBlocks()
         {
